@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
-using System.Data.SqlClient;
 using System.Linq;
 using System.Security.Claims;
 using Microsoft.Practices.EnterpriseLibrary.Data;
@@ -466,26 +465,24 @@ namespace Tormevo.PowerCampus.Administration.DataAccess
         #region Update Appusers by AppuserIds
         /// <summary>
         /// Applies one set of lock, password-change and store values to every id in AppUserIds
-        /// inside a single transaction named "UpdateUserFields". Returns true only when every
+        /// inside a single transaction. Returns true only when every
         /// per-user call reports success. Returns false when the input is null or holds no ids,
         /// when any call reports failure, or when an exception is thrown; this method logs and
         /// swallows exceptions rather than rethrowing them.
         /// </summary>
         public bool Update(AppUserFields appUserFields)
         {
-            SqlTransaction tran = null;
+            DbTransaction tran = null;
             bool operationResult = true;
             DbCommand dbCommand = null;
 
             try
             {
-                // The cast yields null when the configured provider is not SqlClient, and Open
-                // would then throw inside the try.
-                using (SqlConnection cn = _database.CreateConnection() as SqlConnection)
+                using (DbConnection cn = _database.CreateConnection())
                 {
                     cn.Open();
 
-                    tran =(SqlTransaction)cn.BeginTransaction("UpdateUserFields");
+                    tran = cn.BeginTransaction();
 
                     // The transaction is already open at this point. With a null input or an empty
                     // id list it is never committed, and the method returns false below.

@@ -1,0 +1,7 @@
+namespace Tormevo.PowerCampus.Administration.Models
+{
+    public enum AuthStatus
+    {
+        LockedOut
+    }
+}

@@ -1,0 +1,8 @@
+namespace Tormevo.PowerCampus.Administration.Models.Enum
+{
+    public enum AppCatalogId
+    {
+        None = 0,
+        Pocket = 1
+    }
+}

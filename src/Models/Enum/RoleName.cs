@@ -1,0 +1,8 @@
+namespace Tormevo.PowerCampus.Administration.Models.Enum
+{
+    public enum RoleName
+    {
+        SEC,
+        SSV
+    }
+}

@@ -1,0 +1,6 @@
+namespace Tormevo.PowerCampus.Administration.Models.Enum
+{
+    public enum StoreMode
+    {
+    }
+}
