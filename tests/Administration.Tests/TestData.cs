@@ -1,0 +1,51 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using Microsoft.AspNetCore.Identity;
+using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Options;
+using MySqlConnector;
+using Tormevo.PowerCampus.Administration.Logic;
+using Tormevo.PowerCampus.Administration.Models;
+
+namespace Tormevo.PowerCampus.Administration.Tests
+{
+    /// <summary>
+    /// Rows that no call of the project creates, inserted with parameterized SQL, and the pieces the
+    /// tests build as the project itself does.
+    /// </summary>
+    internal static class TestData
+    {
+        public static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 12);
+
+        /// <summary>Runs one statement on the named connection and returns the last inserted id.</summary>
+        public static int Execute(string connectionName, string sql, params (string Name, object Value)[] parameters)
+        {
+            using var connection = new MySqlConnection(ConfigurationManager.ConnectionStrings[connectionName].ConnectionString);
+            connection.Open();
+            using var command = new MySqlCommand(sql, connection);
+            foreach (var (name, value) in parameters)
+                command.Parameters.AddWithValue(name, value ?? DBNull.Value);
+            command.ExecuteNonQuery();
+            return (int)command.LastInsertedId;
+        }
+
+        public static object Scalar(string connectionName, string sql, params (string Name, object Value)[] parameters)
+        {
+            using var connection = new MySqlConnection(ConfigurationManager.ConnectionStrings[connectionName].ConnectionString);
+            connection.Open();
+            using var command = new MySqlCommand(sql, connection);
+            foreach (var (name, value) in parameters)
+                command.Parameters.AddWithValue(name, value ?? DBNull.Value);
+            return command.ExecuteScalar();
+        }
+
+        public static int Auth(string sql, params (string, object)[] parameters) => Execute("PowerCampus.Auth", sql, parameters);
+
+        public static int Dbo(string sql, params (string, object)[] parameters) => Execute("PowerCampus", sql, parameters);
+
+        /// <summary>The user manager as AppRoleService builds it.</summary>
+        public static IdentityUserManager UserManager() =>
+            new IdentityUserManager(new IdentityUserStore(), Options.Create(new IdentityOptions()), new PasswordHasher<AppUser>(), new List<UserValidator<AppUser>>(), new List<CustomPasswordPolicy>(), null, new IdentityErrorDescriber(), null, new Logger<UserManager<AppUser>>(new LoggerFactory()));
+    }
+}
