@@ -1801,7 +1801,7 @@ namespace Tormevo.PowerCampus.Administration.DataAccess
         {
             try
             {
-                const string spUpdSiteMapRole = "dbo.spUpdSiteMapOptionSortForWeb";
+                const string spUpdSiteMapRole = "dbo.spUpdSiteMapRoleForWeb";
 
                 var cmd = _database.GetStoredProcCommand(spUpdSiteMapRole);
 
@@ -1815,7 +1815,7 @@ namespace Tormevo.PowerCampus.Administration.DataAccess
             {
                 var logDetail = new LogDetail
                 {
-                    Message = "Unable to execute dbo.spUpdSiteMapOptionSortForWeb",
+                    Message = "Unable to execute dbo.spUpdSiteMapRoleForWeb",
                     Exception = e,
                     Layer = typeof(SelfServiceDataAccess).FullName
                 };
