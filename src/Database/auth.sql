@@ -157,4 +157,216 @@ BEGIN
     ORDER BY c.Name;
 END //
 
+CREATE PROCEDURE auth.spInsDefaultAppAreaByApplication(IN ApplicationId INT)
+BEGIN
+    INSERT INTO auth.AppArea (ApplicationId, Name)
+    SELECT ApplicationId, 'UserAccount' FROM DUAL
+    WHERE NOT EXISTS (SELECT 1 FROM auth.AppArea a WHERE a.ApplicationId = ApplicationId AND a.Name = 'UserAccount');
+END //
+
+CREATE PROCEDURE auth.spGetAppAreaByApplication(IN ApplicationId INT)
+BEGIN
+    SELECT a.AppAreaId, a.Name FROM auth.AppArea a WHERE a.ApplicationId = ApplicationId ORDER BY a.Name;
+END //
+
+CREATE PROCEDURE auth.spInsDefaultAppStoreByApplication(IN ApplicationId INT)
+BEGIN
+    INSERT INTO auth.AppStore (ApplicationId, StoreGuid, Name, Mode, SessionTimeoutMinute)
+    SELECT ApplicationId, UUID(), 'Local', 0, 20 FROM DUAL
+    WHERE NOT EXISTS (SELECT 1 FROM auth.AppStore s WHERE s.ApplicationId = ApplicationId AND s.Name = 'Local');
+END //
+
+CREATE PROCEDURE auth.spInsAppStore(OUT AppStoreId INT, IN ApplicationId INT, IN AppPasswordPolicyId INT, IN Name VARCHAR(256),
+    IN Mode INT, IN SessionTimeoutMinute TINYINT UNSIGNED, IN ForgotPasswordOption TINYINT UNSIGNED,
+    IN ForgotPasswordURL VARCHAR(512), IN TokenExpirationMinutes TINYINT UNSIGNED)
+BEGIN
+    INSERT INTO auth.AppStore (ApplicationId, StoreGuid, AppPasswordPolicyId, Name, Mode, SessionTimeoutMinute,
+                               ForgotPasswordOption, ForgotPasswordURL, TokenExpirationMinutes)
+    VALUES (ApplicationId, UUID(), AppPasswordPolicyId, Name, Mode, SessionTimeoutMinute,
+            ForgotPasswordOption, ForgotPasswordURL, TokenExpirationMinutes);
+    SET AppStoreId = LAST_INSERT_ID();
+END //
+
+CREATE PROCEDURE auth.spUpdAppStore(IN AppStoreId INT, IN AppPasswordPolicyId INT, IN SessionTimeoutMinute TINYINT UNSIGNED,
+    IN ForgotPasswordOption TINYINT UNSIGNED, IN ForgotPasswordURL VARCHAR(512), IN TokenExpirationMinutes TINYINT UNSIGNED,
+    OUT ReturnStatus INT)
+BEGIN
+    SET ReturnStatus = (SELECT COUNT(*) FROM auth.AppStore s WHERE s.AppStoreId = AppStoreId);
+    UPDATE auth.AppStore s SET s.AppPasswordPolicyId = AppPasswordPolicyId, s.SessionTimeoutMinute = SessionTimeoutMinute,
+        s.ForgotPasswordOption = ForgotPasswordOption, s.ForgotPasswordURL = ForgotPasswordURL,
+        s.TokenExpirationMinutes = TokenExpirationMinutes
+    WHERE s.AppStoreId = AppStoreId;
+END //
+
+CREATE PROCEDURE auth.spDelAppStore(IN AppStoreId INT)
+BEGIN
+    DELETE FROM auth.AppStore WHERE auth.AppStore.AppStoreId = AppStoreId;
+END //
+
+CREATE PROCEDURE auth.spGetAppStore(IN ApplicationId INT)
+BEGIN
+    SELECT * FROM auth.vwAppStore s WHERE s.ApplicationId = ApplicationId ORDER BY s.Name;
+END //
+
+CREATE PROCEDURE auth.spGetAppStoreById(IN AppStoreId INT)
+BEGIN
+    SELECT * FROM auth.vwAppStore s WHERE s.AppStoreId = AppStoreId;
+END //
+
+CREATE PROCEDURE auth.spGetAppStoreByGuid(IN StoreGuid CHAR(36))
+BEGIN
+    SELECT * FROM auth.vwAppStore s WHERE s.StoreGuid = StoreGuid;
+END //
+
+CREATE PROCEDURE auth.spGetAppStoreByName(IN Name VARCHAR(256), IN ApplicationId INT)
+BEGIN
+    SELECT * FROM auth.vwAppStore s WHERE s.ApplicationId = ApplicationId AND s.Name = Name;
+END //
+
+CREATE PROCEDURE auth.spInsAppPasswordPolicy(IN ApplicationId INT, OUT AppPasswordPolicyId INT, IN Name VARCHAR(256),
+    IN StoreMode TINYINT UNSIGNED, IN CanChangePassword BOOLEAN, IN ChangePasswordUrl VARCHAR(512),
+    IN MinimumLength TINYINT UNSIGNED, IN NumbersRequired BOOLEAN, IN LowerCaseRequired BOOLEAN,
+    IN UpperCaseRequired BOOLEAN, IN SpecialCharacterRequired BOOLEAN, IN PasswordExpiration BOOLEAN,
+    IN ExpirationDays SMALLINT, IN CompareAgainstPreviousPwd BOOLEAN, IN PreviousPwdNumber TINYINT UNSIGNED,
+    IN EnforceLockout BOOLEAN, IN MaximumLoginAttempts TINYINT UNSIGNED, IN LockoutMinutes SMALLINT)
+BEGIN
+    INSERT INTO auth.AppPasswordPolicy (ApplicationId, PasswordPolicyGuid, Name, StoreMode, CanChangePassword,
+        ChangePasswordUrl, MinimumLength, NumbersRequired, LowerCaseRequired, UpperCaseRequired,
+        SpecialCharacterRequired, PasswordExpiration, ExpirationDays, CompareAgainstPreviousPwd, PreviousPwdNumber,
+        EnforceLockout, MaximumLoginAttempts, LockoutMinutes)
+    VALUES (ApplicationId, UUID(), Name, StoreMode, CanChangePassword, ChangePasswordUrl, MinimumLength,
+        NumbersRequired, LowerCaseRequired, UpperCaseRequired, SpecialCharacterRequired, PasswordExpiration,
+        ExpirationDays, CompareAgainstPreviousPwd, PreviousPwdNumber, EnforceLockout, MaximumLoginAttempts,
+        LockoutMinutes);
+    SET AppPasswordPolicyId = LAST_INSERT_ID();
+END //
+
+CREATE PROCEDURE auth.spUpdAppPasswordPolicy(IN AppPasswordPolicyId INT, IN Name VARCHAR(256),
+    IN StoreMode TINYINT UNSIGNED, IN CanChangePassword BOOLEAN, IN ChangePasswordUrl VARCHAR(512),
+    IN MinimumLength TINYINT UNSIGNED, IN NumbersRequired BOOLEAN, IN LowerCaseRequired BOOLEAN,
+    IN UpperCaseRequired BOOLEAN, IN SpecialCharacterRequired BOOLEAN, IN PasswordExpiration BOOLEAN,
+    IN ExpirationDays SMALLINT, IN CompareAgainstPreviousPwd BOOLEAN, IN PreviousPwdNumber TINYINT UNSIGNED,
+    IN EnforceLockout BOOLEAN, IN MaximumLoginAttempts TINYINT UNSIGNED, IN LockoutMinutes SMALLINT)
+BEGIN
+    UPDATE auth.AppPasswordPolicy p SET p.Name = Name, p.StoreMode = StoreMode, p.CanChangePassword = CanChangePassword,
+        p.ChangePasswordUrl = ChangePasswordUrl, p.MinimumLength = MinimumLength, p.NumbersRequired = NumbersRequired,
+        p.LowerCaseRequired = LowerCaseRequired, p.UpperCaseRequired = UpperCaseRequired,
+        p.SpecialCharacterRequired = SpecialCharacterRequired, p.PasswordExpiration = PasswordExpiration,
+        p.ExpirationDays = ExpirationDays, p.CompareAgainstPreviousPwd = CompareAgainstPreviousPwd,
+        p.PreviousPwdNumber = PreviousPwdNumber, p.EnforceLockout = EnforceLockout,
+        p.MaximumLoginAttempts = MaximumLoginAttempts, p.LockoutMinutes = LockoutMinutes
+    WHERE p.AppPasswordPolicyId = AppPasswordPolicyId;
+END //
+
+-- Stores that used the policy are left without one.
+CREATE PROCEDURE auth.spDelAppPasswordPolicy(IN AppPasswordPolicyId INT)
+BEGIN
+    UPDATE auth.AppStore s SET s.AppPasswordPolicyId = NULL WHERE s.AppPasswordPolicyId = AppPasswordPolicyId;
+    DELETE FROM auth.AppPasswordPolicy WHERE auth.AppPasswordPolicy.AppPasswordPolicyId = AppPasswordPolicyId;
+END //
+
+CREATE PROCEDURE auth.spGetAppPasswordPolicyByApplicationId(IN ApplicationId INT)
+BEGIN
+    SELECT * FROM auth.vwAppPasswordPolicy p WHERE p.ApplicationId = ApplicationId ORDER BY p.Name;
+END //
+
+CREATE PROCEDURE auth.spGetAppPasswordPolicyById(IN AppPasswordPolicyId INT)
+BEGIN
+    SELECT * FROM auth.vwAppPasswordPolicy p WHERE p.AppPasswordPolicyId = AppPasswordPolicyId;
+END //
+
+CREATE PROCEDURE auth.spGetPasswordPolicyByGuid(IN PasswordPolicyGuid CHAR(36))
+BEGIN
+    SELECT * FROM auth.vwAppPasswordPolicy p WHERE p.PasswordPolicyGuid = PasswordPolicyGuid;
+END //
+
+CREATE PROCEDURE auth.spInsAppAreaCreationMode(OUT AppAreaCreationModeId INT, IN AppAreaId INT, IN Name VARCHAR(256),
+    IN CreationAppStoreId INT, IN AuthenticationAppStoreId INT, IN UserNameFormat VARCHAR(1024), IN DefaultRoleId INT)
+BEGIN
+    INSERT INTO auth.AppAreaCreationMode (AppAreaId, AreaCreationModeGuid, Name, CreationAppStoreId,
+                                          AuthenticationAppStoreId, UserNameFormat, DefaultRoleId)
+    VALUES (AppAreaId, UUID(), Name, CreationAppStoreId, AuthenticationAppStoreId, UserNameFormat, DefaultRoleId);
+    SET AppAreaCreationModeId = LAST_INSERT_ID();
+END //
+
+-- One creation mode for each of the application's areas that has none, on its first store, with the
+-- SSV role and the enterprise's default user name format.
+CREATE PROCEDURE auth.spInsDefaultAppAreaCreationModeByApplication(IN ApplicationId INT, OUT ReturnStatus INT)
+BEGIN
+    INSERT INTO auth.AppAreaCreationMode (AppAreaId, AreaCreationModeGuid, Name, CreationAppStoreId,
+                                          AuthenticationAppStoreId, UserNameFormat, DefaultRoleId)
+    SELECT a.AppAreaId, UUID(), a.Name, s.AppStoreId, s.AppStoreId,
+           auth.fnGetAppSetting('ENTERPRISE', 'AreaCreationMode', 'DefaultUserNameFormat'), r.AppRoleId
+    FROM auth.AppArea a
+    JOIN auth.AppStore s ON s.AppStoreId = (SELECT MIN(s2.AppStoreId) FROM auth.AppStore s2 WHERE s2.ApplicationId = a.ApplicationId)
+    JOIN auth.AppRole r ON r.AppRoleId = (SELECT MIN(r2.AppRoleId) FROM auth.AppRole r2 WHERE r2.ApplicationId = a.ApplicationId AND r2.Name = 'SSV')
+    WHERE a.ApplicationId = ApplicationId
+      AND NOT EXISTS (SELECT 1 FROM auth.AppAreaCreationMode m WHERE m.AppAreaId = a.AppAreaId);
+    SET ReturnStatus = ROW_COUNT();
+END //
+
+CREATE PROCEDURE auth.spUpdAppAreaCreationMode(IN AppAreaCreationModeId INT, IN Name VARCHAR(256),
+    IN CreationAppStoreId INT, IN AuthenticationAppStoreId INT, IN UserNameFormat VARCHAR(1024), IN DefaultRoleId INT,
+    OUT ReturnStatus INT)
+BEGIN
+    SET ReturnStatus = (SELECT COUNT(*) FROM auth.AppAreaCreationMode m WHERE m.AppAreaCreationModeId = AppAreaCreationModeId);
+    UPDATE auth.AppAreaCreationMode m SET m.Name = Name, m.CreationAppStoreId = CreationAppStoreId,
+        m.AuthenticationAppStoreId = AuthenticationAppStoreId, m.UserNameFormat = UserNameFormat,
+        m.DefaultRoleId = DefaultRoleId
+    WHERE m.AppAreaCreationModeId = AppAreaCreationModeId;
+END //
+
+CREATE PROCEDURE auth.spDelAppAreaCreationMode(IN AppAreaCreationModeId INT, OUT ReturnStatus INT)
+BEGIN
+    DELETE FROM auth.AppAreaCreationMode WHERE auth.AppAreaCreationMode.AppAreaCreationModeId = AppAreaCreationModeId;
+    SET ReturnStatus = ROW_COUNT();
+END //
+
+CREATE PROCEDURE auth.spGetAppAreaCreationModeByArea(IN AppAreaId INT)
+BEGIN
+    SELECT m.AppAreaCreationModeId, m.AppAreaId, m.AreaCreationModeGuid, m.Name, m.UserNameFormat,
+           m.CreationAppStoreId, m.CreationStoreName, m.AuthenticationAppStoreId, m.AuthenticationStoreName,
+           m.DefaultRoleId, m.DefaultRoleName
+    FROM auth.vwAppAreaCreationMode m WHERE m.AppAreaId = AppAreaId ORDER BY m.AppAreaCreationModeId;
+END //
+
+CREATE PROCEDURE auth.spGetAppAreaCreationModeByGuid(IN AreaCreationModeGuid CHAR(36))
+BEGIN
+    SELECT m.AppAreaCreationModeId, m.AppAreaId, m.AreaCreationModeGuid, m.Name, m.UserNameFormat,
+           m.CreationAppStoreId, m.CreationStoreName, m.AuthenticationAppStoreId, m.AuthenticationStoreName,
+           m.DefaultRoleId, m.DefaultRoleName
+    FROM auth.vwAppAreaCreationMode m WHERE m.AreaCreationModeGuid = AreaCreationModeGuid;
+END //
+
+CREATE PROCEDURE auth.spGetAppAreaCreationModeById(IN AppAreaCreationModeId INT)
+BEGIN
+    SELECT m.AppAreaId, m.AreaCreationModeGuid, m.Name, m.UserNameFormat, m.CreationAppStoreId, m.CreationStoreName,
+           m.CreationStoreGuid, m.SessionTimeoutMinute, m.AppPasswordPolicyId, m.AppPasswordPolicyName,
+           m.AuthenticationAppStoreId, m.AuthenticationStoreName, m.AuthenticationStoreGuid,
+           m.DefaultRoleId, m.DefaultRoleName, m.RoleGuid
+    FROM auth.vwAppAreaCreationMode m WHERE m.AppAreaCreationModeId = AppAreaCreationModeId;
+END //
+
+CREATE FUNCTION auth.fnGetAppSetting(Area_Name VARCHAR(64), Section_Name VARCHAR(64), Label_Name VARCHAR(64))
+RETURNS VARCHAR(1024) READS SQL DATA
+BEGIN
+    RETURN (SELECT s.Setting FROM auth.AppSetting s
+            WHERE s.AreaName = Area_Name AND s.SectionName = Section_Name AND s.LabelName = Label_Name LIMIT 1);
+END //
+
+CREATE PROCEDURE auth.spGetAppSetting(IN AreaName VARCHAR(64), IN SectionName VARCHAR(64))
+BEGIN
+    SELECT s.LabelName, s.Setting FROM auth.AppSetting s WHERE s.AreaName = AreaName AND s.SectionName = SectionName;
+END //
+
+CREATE PROCEDURE auth.spUpdAppSettingUsernameExample(IN FirstName VARCHAR(1024), IN MiddleName VARCHAR(1024),
+    IN LastName VARCHAR(1024), IN Email VARCHAR(1024), IN GovernmentId VARCHAR(1024), IN PeopleId VARCHAR(1024))
+BEGIN
+    UPDATE auth.AppSetting s
+    SET s.Setting = CASE s.LabelName WHEN 'FirstName' THEN FirstName WHEN 'MiddleName' THEN MiddleName
+                                     WHEN 'LastName' THEN LastName WHEN 'Email' THEN Email
+                                     WHEN 'GovernmentId' THEN GovernmentId WHEN 'PeopleId' THEN PeopleId END
+    WHERE s.AreaName = 'UserAccount' AND s.SectionName = 'UsernameExample';
+END //
+
 DELIMITER ;

@@ -106,6 +106,90 @@ CREATE TABLE auth.AppAreaCreationMode (
     DefaultRoleId INT NOT NULL
 );
 
+CREATE TABLE auth.AppUser (
+    AppUserId INT AUTO_INCREMENT PRIMARY KEY,
+    ApplicationId INT NOT NULL REFERENCES auth.Application (ApplicationId) ON DELETE CASCADE,
+    UserGuid UUID NOT NULL,
+    UserName VARCHAR(256) NOT NULL,
+    Email VARCHAR(256) NULL,
+    Password VARCHAR(1024) NULL,
+    IsLockedOut BOOLEAN NOT NULL DEFAULT 0,
+    ChangePasswordAtNextLogon BOOLEAN NOT NULL DEFAULT 0,
+    CreationAppStoreId INT NULL,
+    AuthenticationAppStoreId INT NULL,
+    FailedLoginAttempts INT NOT NULL DEFAULT 0,
+    CreateDateTime DATETIME NOT NULL,
+    LastLogin DATETIME NULL,
+    LastLockout DATETIME NULL,
+    LastPasswordChanged DATETIME NULL
+);
+
+CREATE TABLE auth.AppUserRole (
+    AppUserId INT NOT NULL REFERENCES auth.AppUser (AppUserId) ON DELETE CASCADE,
+    AppRoleId INT NOT NULL REFERENCES auth.AppRole (AppRoleId) ON DELETE CASCADE,
+    PRIMARY KEY (AppUserId, AppRoleId)
+);
+
+CREATE TABLE auth.AppPasswordHistory (
+    AppPasswordHistoryId INT AUTO_INCREMENT PRIMARY KEY,
+    AppUserId INT NOT NULL REFERENCES auth.AppUser (AppUserId) ON DELETE CASCADE,
+    Password VARCHAR(1024) NOT NULL,
+    CreateDateTime DATETIME NOT NULL
+);
+
+CREATE TABLE auth.AppPasswordRecoveryRequest (
+    AppPasswordRecoveryRequestId INT AUTO_INCREMENT PRIMARY KEY,
+    AppUserId INT NOT NULL REFERENCES auth.AppUser (AppUserId) ON DELETE CASCADE,
+    RequestToken UUID NOT NULL,
+    ExpirationDateTime DATETIME NOT NULL
+);
+
+CREATE TABLE auth.AppSetting (
+    AppSettingId INT AUTO_INCREMENT PRIMARY KEY,
+    AreaName VARCHAR(64) NOT NULL,
+    SectionName VARCHAR(64) NOT NULL,
+    LabelName VARCHAR(64) NOT NULL,
+    Setting VARCHAR(1024) NULL
+);
+
+INSERT INTO auth.AppSetting (AreaName, SectionName, LabelName, Setting) VALUES
+    ('ENTERPRISE', 'AreaCreationMode', 'DefaultUserNameFormat', '{"Parts":["FirstName","LastName"],"Separator":"."}'),
+    ('Pocket', 'PasswordGeneration', 'MinimumLength', '8'),
+    ('UserAccount', 'UsernameExample', 'FirstName', 'Jane'),
+    ('UserAccount', 'UsernameExample', 'MiddleName', 'Q'),
+    ('UserAccount', 'UsernameExample', 'LastName', 'Public'),
+    ('UserAccount', 'UsernameExample', 'Email', 'jane.public@campus.example'),
+    ('UserAccount', 'UsernameExample', 'GovernmentId', '000000000'),
+    ('UserAccount', 'UsernameExample', 'PeopleId', '000000001');
+
+-- A store with its policy's name and guid; InUse is 1 where a creation mode or a user refers to it.
+CREATE VIEW auth.vwAppStore AS
+SELECT s.AppStoreId, s.ApplicationId, s.StoreGuid, s.Name, s.Mode, s.SessionTimeoutMinute,
+       s.AppPasswordPolicyId, COALESCE(p.Name, '') AS AppPasswordPolicyName, p.PasswordPolicyGuid,
+       s.ForgotPasswordOption, s.ForgotPasswordURL, s.TokenExpirationMinutes,
+       CAST(EXISTS (SELECT 1 FROM auth.AppAreaCreationMode m WHERE s.AppStoreId IN (m.CreationAppStoreId, m.AuthenticationAppStoreId))
+            OR EXISTS (SELECT 1 FROM auth.AppUser u WHERE s.AppStoreId IN (u.CreationAppStoreId, u.AuthenticationAppStoreId)) AS INT) AS InUse
+FROM auth.AppStore s LEFT JOIN auth.AppPasswordPolicy p ON p.AppPasswordPolicyId = s.AppPasswordPolicyId;
+
+-- A policy; IsUsed is 1 where a store uses it.
+CREATE VIEW auth.vwAppPasswordPolicy AS
+SELECT p.*, CAST(EXISTS (SELECT 1 FROM auth.AppStore s WHERE s.AppPasswordPolicyId = p.AppPasswordPolicyId) AS INT) AS IsUsed
+FROM auth.AppPasswordPolicy p;
+
+-- A creation mode with its area, stores, default role and the creation store's policy.
+CREATE VIEW auth.vwAppAreaCreationMode AS
+SELECT m.AppAreaCreationModeId, m.AppAreaId, a.ApplicationId, m.AreaCreationModeGuid, m.Name, m.UserNameFormat,
+       m.CreationAppStoreId, c.Name AS CreationStoreName, c.StoreGuid AS CreationStoreGuid, c.SessionTimeoutMinute,
+       c.AppPasswordPolicyId, p.Name AS AppPasswordPolicyName,
+       m.AuthenticationAppStoreId, s.Name AS AuthenticationStoreName, s.StoreGuid AS AuthenticationStoreGuid,
+       m.DefaultRoleId, r.Name AS DefaultRoleName, r.RoleGuid
+FROM auth.AppAreaCreationMode m
+JOIN auth.AppArea a ON a.AppAreaId = m.AppAreaId
+JOIN auth.AppStore c ON c.AppStoreId = m.CreationAppStoreId
+JOIN auth.AppStore s ON s.AppStoreId = m.AuthenticationAppStoreId
+JOIN auth.AppRole r ON r.AppRoleId = m.DefaultRoleId
+LEFT JOIN auth.AppPasswordPolicy p ON p.AppPasswordPolicyId = c.AppPasswordPolicyId;
+
 CREATE TABLE dbo.RecordType (
     RecordTypeId INT AUTO_INCREMENT PRIMARY KEY,
     RecordType VARCHAR(64) NOT NULL,

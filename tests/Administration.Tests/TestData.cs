@@ -5,8 +5,11 @@ using Microsoft.AspNetCore.Identity;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using MySqlConnector;
+using Tormevo.PowerCampus.Administration.DataAccess;
 using Tormevo.PowerCampus.Administration.Logic;
 using Tormevo.PowerCampus.Administration.Models;
+using Tormevo.PowerCampus.Administration.Models.Enum;
+using Tormevo.PowerCampus.Administration.Service;
 
 namespace Tormevo.PowerCampus.Administration.Tests
 {
@@ -43,6 +46,21 @@ namespace Tormevo.PowerCampus.Administration.Tests
         public static int Auth(string sql, params (string, object)[] parameters) => Execute("PowerCampus.Auth", sql, parameters);
 
         public static int Dbo(string sql, params (string, object)[] parameters) => Execute("PowerCampus", sql, parameters);
+
+        /// <summary>
+        /// A new application with the defaults the Pocket catalog seeds, made by the same calls
+        /// without moving the shared Pocket catalog row.
+        /// </summary>
+        public static int SeededApplication()
+        {
+            var id = new ApplicationService().Create(AppCatalogId.None, new Application { ApplicationGuid = Guid.NewGuid(), Name = Unique("App") });
+            new AppRoleService().Synchronize(id);
+            new AppClaimDA().CreateDefaults(id);
+            new AppAreaDA().CreateDefaults(id);
+            new AppStoreDA().CreateDefaults(id);
+            new AppAreaCreationModeDA().CreateDefaults(id);
+            return id;
+        }
 
         /// <summary>The user manager as AppRoleService builds it.</summary>
         public static IdentityUserManager UserManager() =>
