@@ -197,9 +197,9 @@ namespace Tormevo.PowerCampus.Administration.DataAccess
 				if (tbl.Rows.Count < 1)
 					return false;
 
-				// count(*) yields one int row, so this cast holds for SQL Server; a role with no
-				// members returns 0, not an empty table.
-				int count = (int)tbl.Rows[0]["UsersCount"];
+				// count(*) yields one row, whose integer type depends on the provider; a role with
+				// no members returns 0, not an empty table.
+				int count = Convert.ToInt32(tbl.Rows[0]["UsersCount"]);
 				return count > 0;
 			}
 			catch (Exception ex)

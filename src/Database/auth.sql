@@ -369,4 +369,239 @@ BEGIN
     WHERE s.AreaName = 'UserAccount' AND s.SectionName = 'UsernameExample';
 END //
 
+CREATE PROCEDURE auth.spInsUserByApplicationId(IN ApplicationId INT, IN UserName VARCHAR(256), IN Email VARCHAR(256),
+    IN Password VARCHAR(1024), IN CreationAppStoreId INT, IN AuthenticationAppStoreId INT, IN ChangePasswordAtNextLogon BOOLEAN)
+BEGIN
+    INSERT INTO auth.AppUser (ApplicationId, UserGuid, UserName, Email, Password, ChangePasswordAtNextLogon,
+                              CreationAppStoreId, AuthenticationAppStoreId, CreateDateTime, LastPasswordChanged)
+    VALUES (ApplicationId, UUID(), UserName, Email, Password, ChangePasswordAtNextLogon,
+            CreationAppStoreId, AuthenticationAppStoreId, NOW(), NOW());
+END //
+
+CREATE PROCEDURE auth.spDelUserById(IN AppUserId INT)
+BEGIN
+    DELETE FROM auth.AppUser WHERE auth.AppUser.AppUserId = AppUserId;
+END //
+
+CREATE PROCEDURE auth.spGetUserById(IN AppUserId INT)
+BEGIN
+    SELECT * FROM auth.vwAppUser u WHERE u.AppUserId = AppUserId;
+END //
+
+CREATE PROCEDURE auth.spGetUserByGuid(IN UserGuid CHAR(36))
+BEGIN
+    SELECT * FROM auth.vwAppUser u WHERE u.UserGuid = UserGuid;
+END //
+
+CREATE PROCEDURE auth.spGetUserByName(IN UserName VARCHAR(256))
+BEGIN
+    SELECT * FROM auth.vwAppUser u WHERE u.UserName = UserName ORDER BY u.AppUserId;
+END //
+
+CREATE PROCEDURE auth.spGetUserByEmail(IN Email VARCHAR(256))
+BEGIN
+    SELECT * FROM auth.vwAppUser u WHERE u.Email = Email ORDER BY u.AppUserId;
+END //
+
+CREATE PROCEDURE auth.spGetUserNameByApplication(IN UserName VARCHAR(256), IN ApplicationId INT)
+BEGIN
+    SELECT * FROM auth.vwAppUser u WHERE u.ApplicationId = ApplicationId AND u.UserName = UserName;
+END //
+
+-- Each filter that is NULL is not applied.
+CREATE PROCEDURE auth.spGetUsers(IN ApplicationId INT, IN AuthenticationStoreGuid CHAR(36), IN CreationStoreGuid CHAR(36),
+    IN UserName VARCHAR(256), IN CreationAppStoreId INT, IN AuthenticationAppStoreId INT, IN IsLockedOut BOOLEAN,
+    IN AppRoleId INT, IN RoleGuid CHAR(36))
+BEGIN
+    SELECT u.* FROM auth.vwAppUser u
+    WHERE u.ApplicationId = ApplicationId
+      AND (AuthenticationStoreGuid IS NULL OR u.AuthenticationStoreGuid = AuthenticationStoreGuid)
+      AND (CreationStoreGuid IS NULL OR u.CreationStoreGuid = CreationStoreGuid)
+      AND (UserName IS NULL OR u.UserName = UserName)
+      AND (CreationAppStoreId IS NULL OR u.CreationAppStoreId = CreationAppStoreId)
+      AND (AuthenticationAppStoreId IS NULL OR u.AuthenticationAppStoreId = AuthenticationAppStoreId)
+      AND (IsLockedOut IS NULL OR u.IsLockedOut = IsLockedOut)
+      AND (AppRoleId IS NULL OR EXISTS (SELECT 1 FROM auth.AppUserRole ur WHERE ur.AppUserId = u.AppUserId AND ur.AppRoleId = AppRoleId))
+      AND (RoleGuid IS NULL OR EXISTS (SELECT 1 FROM auth.AppUserRole ur JOIN auth.AppRole r ON r.AppRoleId = ur.AppRoleId
+                                       WHERE ur.AppUserId = u.AppUserId AND r.RoleGuid = RoleGuid))
+    ORDER BY u.UserName;
+END //
+
+CREATE PROCEDURE auth.spUpdUserById(IN AppUserId INT, IN Email VARCHAR(256), IN IsLockedOut BOOLEAN,
+    IN ChangePasswordAtNextLogon BOOLEAN, IN CreationAppStoreId INT, IN AuthenticationAppStoreId INT, OUT ReturnStatus INT)
+BEGIN
+    SET ReturnStatus = (SELECT COUNT(*) FROM auth.AppUser u WHERE u.AppUserId = AppUserId);
+    UPDATE auth.AppUser u SET u.Email = Email, u.IsLockedOut = IsLockedOut, u.ChangePasswordAtNextLogon = ChangePasswordAtNextLogon,
+        u.CreationAppStoreId = CreationAppStoreId, u.AuthenticationAppStoreId = AuthenticationAppStoreId
+    WHERE u.AppUserId = AppUserId;
+END //
+
+-- ReturnStatus is 0 when the user's guid, or a store guid that is not all zeros, matches nothing
+-- in the user's application; an all-zero store guid leaves the user without that store.
+CREATE PROCEDURE auth.spUpdAppUserByGuid(IN UserGuid CHAR(36), IN Email VARCHAR(256), IN IsLockedOut BOOLEAN,
+    IN ChangePasswordAtNextLogon BOOLEAN, IN CreationStoreGuid CHAR(36), IN AuthenticationStoreGuid CHAR(36), OUT ReturnStatus INT)
+BEGIN
+    DECLARE userId, applicationId, creationId, authenticationId INT;
+    SELECT u.AppUserId, u.ApplicationId INTO userId, applicationId FROM auth.AppUser u WHERE u.UserGuid = UserGuid;
+    SELECT s.AppStoreId INTO creationId FROM auth.AppStore s WHERE s.ApplicationId = applicationId AND s.StoreGuid = CreationStoreGuid;
+    SELECT s.AppStoreId INTO authenticationId FROM auth.AppStore s WHERE s.ApplicationId = applicationId AND s.StoreGuid = AuthenticationStoreGuid;
+    IF userId IS NULL
+       OR (creationId IS NULL AND CreationStoreGuid <> '00000000-0000-0000-0000-000000000000')
+       OR (authenticationId IS NULL AND AuthenticationStoreGuid <> '00000000-0000-0000-0000-000000000000') THEN
+        SET ReturnStatus = 0;
+    ELSE
+        UPDATE auth.AppUser u SET u.Email = Email, u.IsLockedOut = IsLockedOut, u.ChangePasswordAtNextLogon = ChangePasswordAtNextLogon,
+            u.CreationAppStoreId = creationId, u.AuthenticationAppStoreId = authenticationId
+        WHERE u.AppUserId = userId;
+        SET ReturnStatus = 1;
+    END IF;
+END //
+
+-- A NULL store id leaves the user's store as it is.
+CREATE PROCEDURE auth.spUpdAppUser(IN AppUserId INT, IN IsLockedOut BOOLEAN, IN ChangePasswordAtNextLogon BOOLEAN,
+    IN CreationAppStoreId INT, IN AuthenticationAppStoreId INT, OUT ReturnStatus INT)
+BEGIN
+    SET ReturnStatus = (SELECT COUNT(*) FROM auth.AppUser u WHERE u.AppUserId = AppUserId);
+    UPDATE auth.AppUser u SET u.IsLockedOut = IsLockedOut, u.ChangePasswordAtNextLogon = ChangePasswordAtNextLogon,
+        u.CreationAppStoreId = COALESCE(CreationAppStoreId, u.CreationAppStoreId),
+        u.AuthenticationAppStoreId = COALESCE(AuthenticationAppStoreId, u.AuthenticationAppStoreId)
+    WHERE u.AppUserId = AppUserId;
+END //
+
+-- ReturnStatus is 0, and nothing changes, when another user of the application has the name.
+CREATE PROCEDURE auth.spUpdUserNameById(IN AppUserId INT, IN UserName VARCHAR(256), OUT ReturnStatus INT)
+BEGIN
+    IF EXISTS (SELECT 1 FROM auth.AppUser u JOIN auth.AppUser o ON o.ApplicationId = u.ApplicationId
+               WHERE u.AppUserId = AppUserId AND o.AppUserId <> u.AppUserId AND o.UserName = UserName) THEN
+        SET ReturnStatus = 0;
+    ELSE
+        UPDATE auth.AppUser u SET u.UserName = UserName WHERE u.AppUserId = AppUserId;
+        SET ReturnStatus = (SELECT COUNT(*) FROM auth.AppUser u WHERE u.AppUserId = AppUserId);
+    END IF;
+END //
+
+CREATE PROCEDURE auth.spUpdAppUserPassword(IN AppUserId INT, IN Password VARCHAR(1024))
+BEGIN
+    UPDATE auth.AppUser u
+    SET u.LastPasswordChanged = IF(u.Password <=> Password, u.LastPasswordChanged, NOW()), u.Password = Password
+    WHERE u.AppUserId = AppUserId;
+END //
+
+-- A failed attempt counts toward the creation store policy's MaximumLoginAttempts where it
+-- enforces lockout; at that count the user is locked out.
+CREATE PROCEDURE auth.spUpdUserLoginAttempt(IN AppUserId INT)
+BEGIN
+    UPDATE auth.AppUser u
+    LEFT JOIN auth.AppStore s ON s.AppStoreId = u.CreationAppStoreId
+    LEFT JOIN auth.AppPasswordPolicy p ON p.AppPasswordPolicyId = s.AppPasswordPolicyId
+    SET u.FailedLoginAttempts = u.FailedLoginAttempts + 1,
+        u.LastLockout = IF(p.EnforceLockout AND u.FailedLoginAttempts + 1 >= p.MaximumLoginAttempts, NOW(), u.LastLockout),
+        u.IsLockedOut = u.IsLockedOut OR COALESCE(p.EnforceLockout AND u.FailedLoginAttempts + 1 >= p.MaximumLoginAttempts, 0)
+    WHERE u.AppUserId = AppUserId;
+END //
+
+CREATE PROCEDURE auth.spUpdUserSuccessfulLogin(IN AppUserId INT)
+BEGIN
+    UPDATE auth.AppUser u SET u.FailedLoginAttempts = 0, u.LastLogin = NOW() WHERE u.AppUserId = AppUserId;
+END //
+
+-- A lockout lasts the policy's LockoutMinutes; RemainingTime is in minutes. The flag goes through a
+-- BOOLEAN variable so that it comes back as a boolean.
+CREATE PROCEDURE auth.spGetUserLockoutDetail(IN AppUserId INT)
+BEGIN
+    DECLARE isLockOut BOOLEAN;
+    DECLARE remainingAttempts, remainingTime, changePassword INT;
+    SELECT u.IsLockedOut AND (u.LastLockout IS NULL OR p.LockoutMinutes IS NULL
+                              OR NOW() < u.LastLockout + INTERVAL p.LockoutMinutes MINUTE),
+           CASE WHEN p.EnforceLockout THEN GREATEST(p.MaximumLoginAttempts - u.FailedLoginAttempts, 0) END,
+           CASE WHEN u.IsLockedOut AND NOW() < u.LastLockout + INTERVAL p.LockoutMinutes MINUTE
+                THEN CEILING(TIMESTAMPDIFF(SECOND, NOW(), u.LastLockout + INTERVAL p.LockoutMinutes MINUTE) / 60) END,
+           u.ChangePasswordAtNextLogon
+    INTO isLockOut, remainingAttempts, remainingTime, changePassword
+    FROM auth.AppUser u
+    LEFT JOIN auth.AppStore s ON s.AppStoreId = u.CreationAppStoreId
+    LEFT JOIN auth.AppPasswordPolicy p ON p.AppPasswordPolicyId = s.AppPasswordPolicyId
+    WHERE u.AppUserId = AppUserId;
+    IF isLockOut IS NOT NULL THEN
+        SELECT isLockOut AS IsLockOut, remainingAttempts AS RemainingAttempts, remainingTime AS RemainingTime,
+               changePassword AS ChangePasswordAtNextLogon;
+    END IF;
+END //
+
+CREATE PROCEDURE auth.spGetClaimsByUserId(IN AppUserId INT)
+BEGIN
+    SELECT DISTINCT c.Name
+    FROM auth.AppUserRole ur
+    JOIN auth.AppRoleClaim rc ON rc.AppRoleId = ur.AppRoleId
+    JOIN auth.AppClaim c ON c.AppClaimId = rc.AppClaimId
+    WHERE ur.AppUserId = AppUserId ORDER BY c.Name;
+END //
+
+CREATE PROCEDURE auth.spInsUserRole(IN AppUserId INT, IN Name VARCHAR(256))
+BEGIN
+    INSERT IGNORE INTO auth.AppUserRole (AppUserId, AppRoleId)
+    SELECT u.AppUserId, r.AppRoleId FROM auth.AppUser u JOIN auth.AppRole r ON r.ApplicationId = u.ApplicationId
+    WHERE u.AppUserId = AppUserId AND r.Name = Name;
+END //
+
+CREATE PROCEDURE auth.spDelUserRole(IN AppUserId INT, IN Name VARCHAR(256))
+BEGIN
+    DELETE ur FROM auth.AppUserRole ur JOIN auth.AppRole r ON r.AppRoleId = ur.AppRoleId
+    WHERE ur.AppUserId = AppUserId AND r.Name = Name;
+END //
+
+CREATE PROCEDURE auth.spInsUserRolebyGuid(IN UserGuid CHAR(36), IN RoleGuid CHAR(36))
+BEGIN
+    INSERT IGNORE INTO auth.AppUserRole (AppUserId, AppRoleId)
+    SELECT u.AppUserId, r.AppRoleId FROM auth.AppUser u JOIN auth.AppRole r ON r.ApplicationId = u.ApplicationId
+    WHERE u.UserGuid = UserGuid AND r.RoleGuid = RoleGuid;
+END //
+
+CREATE PROCEDURE auth.spDelUserRoleByGuid(IN UserGuid CHAR(36), IN RoleGuid CHAR(36))
+BEGIN
+    DELETE ur FROM auth.AppUserRole ur
+    JOIN auth.AppUser u ON u.AppUserId = ur.AppUserId
+    JOIN auth.AppRole r ON r.AppRoleId = ur.AppRoleId
+    WHERE u.UserGuid = UserGuid AND r.RoleGuid = RoleGuid;
+END //
+
+CREATE PROCEDURE auth.spGetRolesByUserId(IN AppUserId INT)
+BEGIN
+    SELECT r.AppRoleId, r.ApplicationId, r.Name, r.RoleGuid
+    FROM auth.AppUserRole ur JOIN auth.AppRole r ON r.AppRoleId = ur.AppRoleId
+    WHERE ur.AppUserId = AppUserId ORDER BY r.Name;
+END //
+
+CREATE PROCEDURE auth.spGetAppPasswordHistoryByUser(IN AppUserId INT)
+BEGIN
+    SELECT h.Password FROM auth.AppPasswordHistory h WHERE h.AppUserId = AppUserId
+    ORDER BY h.CreateDateTime DESC, h.AppPasswordHistoryId DESC;
+END //
+
+CREATE PROCEDURE auth.spInsAppPasswordHistory(IN AppUserId INT, IN Password VARCHAR(1024))
+BEGIN
+    INSERT INTO auth.AppPasswordHistory (AppUserId, Password, CreateDateTime) VALUES (AppUserId, Password, NOW());
+END //
+
+CREATE PROCEDURE auth.spInsAppPasswordRecoveryRequest(OUT AppPasswordRecoveryRequestId INT, IN AppUserId INT,
+    IN RequestToken CHAR(36), IN ExpirationMinutes INT)
+BEGIN
+    INSERT INTO auth.AppPasswordRecoveryRequest (AppUserId, RequestToken, ExpirationDateTime)
+    VALUES (AppUserId, RequestToken, NOW() + INTERVAL ExpirationMinutes MINUTE);
+    SET AppPasswordRecoveryRequestId = LAST_INSERT_ID();
+END //
+
+-- An expired request is not found.
+CREATE PROCEDURE auth.spGetAppPasswordRecoveryRequest(IN RequestToken CHAR(36))
+BEGIN
+    SELECT q.AppPasswordRecoveryRequestId, q.AppUserId FROM auth.AppPasswordRecoveryRequest q
+    WHERE q.RequestToken = RequestToken AND q.ExpirationDateTime > NOW();
+END //
+
+CREATE PROCEDURE auth.spDelAppPasswordRecoveryRequest(IN AppPasswordRecoveryRequestId INT)
+BEGIN
+    DELETE FROM auth.AppPasswordRecoveryRequest
+    WHERE auth.AppPasswordRecoveryRequest.AppPasswordRecoveryRequestId = AppPasswordRecoveryRequestId;
+END //
+
 DELIMITER ;

@@ -190,6 +190,16 @@ JOIN auth.AppStore s ON s.AppStoreId = m.AuthenticationAppStoreId
 JOIN auth.AppRole r ON r.AppRoleId = m.DefaultRoleId
 LEFT JOIN auth.AppPasswordPolicy p ON p.AppPasswordPolicyId = c.AppPasswordPolicyId;
 
+-- A user with its stores' names, guids and modes.
+CREATE VIEW auth.vwAppUser AS
+SELECT u.AppUserId, u.ApplicationId, u.UserGuid, u.UserName, u.Email, u.Password, u.IsLockedOut,
+       u.ChangePasswordAtNextLogon, u.CreationAppStoreId, COALESCE(c.Name, '') AS CreationAppStoreName,
+       c.StoreGuid AS CreationStoreGuid, c.Mode, u.AuthenticationAppStoreId, a.StoreGuid AS AuthenticationStoreGuid,
+       a.Mode AS AuthenticationMode, u.CreateDateTime, u.LastLogin, u.LastLockout, u.LastPasswordChanged
+FROM auth.AppUser u
+LEFT JOIN auth.AppStore c ON c.AppStoreId = u.CreationAppStoreId
+LEFT JOIN auth.AppStore a ON a.AppStoreId = u.AuthenticationAppStoreId;
+
 CREATE TABLE dbo.RecordType (
     RecordTypeId INT AUTO_INCREMENT PRIMARY KEY,
     RecordType VARCHAR(64) NOT NULL,

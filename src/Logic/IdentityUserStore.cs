@@ -496,12 +496,16 @@ namespace Tormevo.PowerCampus.Administration.Logic
             // A non-empty authentication or creation store GUID selects the GUID-based update, and
             // only that path can fail. When UpdateByGuid returns false, the caller gets a failed
             // result coded InvalidStoreGuids. When both GUIDs are empty, the id-based update runs
-            // instead.
+            // instead. A successful update also stores the password hash that SetPasswordHashAsync
+            // left on the in-memory user.
             if (user.AuthenticationStoreGuid != Guid.Empty || user.CreationStoreGuid != Guid.Empty)
             {
                 var success = AppUserDA.UpdateByGuid(user);
                 if (success)
+                {
+                    AppUserDA.UpdatePassword(user.Id, user.PasswordHash);
                     return Task.FromResult(IdentityResult.Success);
+                }
                 // The error code is the enum member's name, so renaming
                 // UserAccountStatus.InvalidStoreGuids changes what callers see in
                 // IdentityError.Code.
@@ -518,6 +522,7 @@ namespace Tormevo.PowerCampus.Administration.Logic
                 // The id-based update reports success unconditionally; only an exception signals
                 // failure.
                 AppUserDA.Update(user);
+                AppUserDA.UpdatePassword(user.Id, user.PasswordHash);
                 return Task.FromResult(IdentityResult.Success);
             }
 

@@ -16,7 +16,11 @@ namespace Tormevo.PowerCampus.Administration.Models
 
         public string PasswordHash { get; set; }
 
-        public string SecurityStamp { get; set; }
+        /// <summary>
+        /// Not stored: each user starts with a new stamp, as Identity's own users do, since the user
+        /// manager refuses to save a user whose stamp is null.
+        /// </summary>
+        public string SecurityStamp { get; set; } = Guid.NewGuid().ToString();
 
         public bool LockoutEnabled { get; set; }
 
