@@ -76,4 +76,144 @@ BEGIN
     DELETE FROM dbo.SiteMapRole WHERE dbo.SiteMapRole.SiteMapRoleId = SiteMapRoleId;
 END //
 
+CREATE PROCEDURE dbo.spSelPersonForWeb(IN PersonId INT, IN PeopleCodeId VARCHAR(33))
+BEGIN
+    SELECT p.PersonId, p.PeopleId, p.PeopleCodeId, p.Prefix, p.FirstName, p.MiddleName, p.LastNamePrefix, p.LastName,
+           p.Suffix, p.Nickname, p.LegalName, p.DisplayName, p.Pronoun, p.GovernmentId,
+           dbo.fnGetPrimaryEmailByPersonId(p.PersonId) AS Email
+    FROM dbo.Person p WHERE p.PersonId = PersonId OR (PersonId IS NULL AND p.PeopleCodeId = PeopleCodeId);
+END //
+
+CREATE FUNCTION dbo.fnGetPrimaryEmailByPersonId(PersonId INT) RETURNS VARCHAR(256) READS SQL DATA
+BEGIN
+    RETURN (SELECT e.Email FROM dbo.EmailAddress e WHERE e.PersonId = PersonId AND e.IsPrimary LIMIT 1);
+END //
+
+CREATE FUNCTION dbo.fnGetAbtSetting(Area_Name VARCHAR(64), Section_Name VARCHAR(64), Label_Name VARCHAR(64))
+RETURNS VARCHAR(1024) READS SQL DATA
+BEGIN
+    RETURN (SELECT s.Setting FROM dbo.InstitutionSetting s
+            WHERE s.AreaName = Area_Name AND s.SectionName = Section_Name AND s.LabelName = Label_Name LIMIT 1);
+END //
+
+CREATE PROCEDURE dbo.spSelPeopleTypesForWeb(IN PeopleCodeId VARCHAR(33))
+BEGIN
+    SELECT t.PeopleType FROM dbo.PeopleType t JOIN dbo.Person p ON p.PersonId = t.PersonId
+    WHERE p.PeopleCodeId = PeopleCodeId ORDER BY t.PeopleType;
+END //
+
+CREATE PROCEDURE dbo.spInsPersonUser(IN PersonId INT, IN UserName VARCHAR(256), IN UserStoreId INT, IN NonQualifiedUserName VARCHAR(256))
+BEGIN
+    INSERT INTO dbo.PersonUser (PersonId, UserName, UserStoreId, NonQualifiedUserName)
+    VALUES (PersonId, UserName, UserStoreId, NonQualifiedUserName);
+END //
+
+CREATE PROCEDURE dbo.spDelPersonUserForWeb(IN UserName VARCHAR(256), OUT ReturnStatus INT)
+BEGIN
+    DELETE FROM dbo.PersonUser WHERE dbo.PersonUser.UserName = UserName;
+    SET ReturnStatus = ROW_COUNT();
+END //
+
+CREATE PROCEDURE dbo.spGetPersonUserPersonId(IN UserName VARCHAR(256), OUT PersonId INT)
+BEGIN
+    SET PersonId = (SELECT u.PersonId FROM dbo.PersonUser u WHERE u.UserName = UserName);
+END //
+
+CREATE PROCEDURE dbo.spGetPersonUserUserName(IN PersonId INT, OUT UserName VARCHAR(256))
+BEGIN
+    SET UserName = (SELECT u.UserName FROM dbo.PersonUser u WHERE u.PersonId = PersonId);
+END //
+
+-- ReturnStatus is 0 when the person has no user or another person has the name.
+CREATE PROCEDURE dbo.spUpdUserNameForWeb(IN PersonId INT, IN NewUserName VARCHAR(256), OUT ReturnStatus INT)
+BEGIN
+    IF EXISTS (SELECT 1 FROM dbo.PersonUser u WHERE u.UserName = NewUserName AND u.PersonId <> PersonId) THEN
+        SET ReturnStatus = 0;
+    ELSE
+        UPDATE dbo.PersonUser u SET u.UserName = NewUserName WHERE u.PersonId = PersonId;
+        SET ReturnStatus = (SELECT COUNT(*) FROM dbo.PersonUser u WHERE u.PersonId = PersonId);
+    END IF;
+END //
+
+-- Persons with a user name; each filter that is not NULL narrows the result, and Keyword matches
+-- a person's names, user name or people id.
+CREATE PROCEDURE dbo.spSelPersonUserSearchForWeb(IN Keyword VARCHAR(256), IN UserName VARCHAR(256), IN PeopleId VARCHAR(32),
+    IN DisplayName VARCHAR(256), IN MiddleName VARCHAR(128), IN LastNamePrefix VARCHAR(32), IN LastName VARCHAR(128))
+BEGIN
+    SELECT p.PersonId, p.PeopleId, p.PeopleCodeId, p.Prefix, p.FirstName, COALESCE(p.MiddleName, '') AS MiddleName,
+           p.LastNamePrefix, p.LastName, p.Suffix, p.DisplayName, p.Pronoun, u.UserName
+    FROM dbo.Person p JOIN dbo.PersonUser u ON u.PersonId = p.PersonId
+    WHERE (Keyword IS NULL OR CONCAT_WS(' ', p.FirstName, p.MiddleName, p.LastName, p.DisplayName, u.UserName, p.PeopleId)
+                              LIKE CONCAT('%', Keyword, '%'))
+      AND (UserName IS NULL OR u.UserName = UserName)
+      AND (PeopleId IS NULL OR p.PeopleId = PeopleId)
+      AND (DisplayName IS NULL OR CONCAT_WS(' ', p.FirstName, p.DisplayName) LIKE CONCAT('%', DisplayName, '%'))
+      AND (MiddleName IS NULL OR p.MiddleName = MiddleName)
+      AND (LastNamePrefix IS NULL OR p.LastNamePrefix = LastNamePrefix)
+      AND (LastName IS NULL OR p.LastName = LastName)
+    ORDER BY p.LastName, p.FirstName;
+END //
+
+CREATE PROCEDURE dbo.spSelTemporaryUserByUserNameForWeb(IN UserName VARCHAR(256))
+BEGIN
+    SELECT t.TemporaryUserId, t.UserName, t.FirstName, t.LastName, t.Email FROM dbo.TemporaryUser t WHERE t.UserName = UserName;
+END //
+
+-- Each filter that is not NULL narrows the result; Keyword matches the names and the user name.
+CREATE PROCEDURE dbo.spSelTemporaryUserSearchForWeb(IN Keyword VARCHAR(256), IN UserName VARCHAR(256),
+    IN FirstName VARCHAR(128), IN LastName VARCHAR(128))
+BEGIN
+    SELECT t.UserName, t.FirstName, t.LastName FROM dbo.TemporaryUser t
+    WHERE (Keyword IS NULL OR CONCAT_WS(' ', t.FirstName, t.LastName, t.UserName) LIKE CONCAT('%', Keyword, '%'))
+      AND (UserName IS NULL OR t.UserName = UserName)
+      AND (FirstName IS NULL OR t.FirstName = FirstName)
+      AND (LastName IS NULL OR t.LastName = LastName)
+    ORDER BY t.LastName, t.FirstName;
+END //
+
+-- ReturnStatus is 0 when the old name is unknown or the new one is taken.
+CREATE PROCEDURE dbo.spUpdTemporaryUserNameForWeb(IN OldUserName VARCHAR(256), IN NewUserName VARCHAR(256), OUT ReturnStatus INT)
+BEGIN
+    IF EXISTS (SELECT 1 FROM dbo.TemporaryUser t WHERE t.UserName = NewUserName) THEN
+        SET ReturnStatus = 0;
+    ELSE
+        UPDATE dbo.TemporaryUser t SET t.UserName = NewUserName WHERE t.UserName = OldUserName;
+        SET ReturnStatus = ROW_COUNT();
+    END IF;
+END //
+
+CREATE FUNCTION dbo.fnFacultyAssistantHasSectionAssigned(AssistantId INT) RETURNS BOOLEAN READS SQL DATA
+BEGIN
+    RETURN EXISTS (SELECT 1 FROM dbo.SectionAssistant a WHERE a.AssistantId = AssistantId);
+END //
+
+-- The students that share access with the relative.
+CREATE PROCEDURE dbo.spSelStudentsByRelativeForWeb(IN RelativeId INT)
+BEGIN
+    SELECT r.StudentId FROM dbo.Relative r WHERE r.RelativeId = RelativeId AND r.IsSharingAccess;
+END //
+
+CREATE PROCEDURE dbo.spSelPersonTypeRoleChanges(IN PersonId INT)
+BEGIN
+    SELECT c.PersonTypeRoleId, m.RoleName, c.IsCurrent, c.WasDeleted
+    FROM dbo.PersonTypeRoleChange c LEFT JOIN dbo.PersonTypeRole m ON m.PersonTypeRoleId = c.PersonTypeRoleId
+    WHERE c.PersonId = PersonId ORDER BY c.PersonTypeRoleChangeId;
+END //
+
+CREATE PROCEDURE dbo.spDelDeletedPersonTypes(IN PersonId INT)
+BEGIN
+    DELETE FROM dbo.PersonTypeRoleChange WHERE dbo.PersonTypeRoleChange.PersonId = PersonId AND WasDeleted;
+END //
+
+CREATE PROCEDURE dbo.spSelRoleQueueByPersonForWeb(IN PersonId INT)
+BEGIN
+    SELECT q.RoleQueueId, q.SectionName, q.Action, q.Status FROM dbo.RoleQueue q WHERE q.PersonId = PersonId ORDER BY q.RoleQueueId;
+END //
+
+CREATE PROCEDURE dbo.spUpdRoleQueueForWeb(IN RoleQueueId INT, IN Status VARCHAR(32), IN RevisionById VARCHAR(32))
+BEGIN
+    UPDATE dbo.RoleQueue q SET q.Status = Status, q.RevisionById = RevisionById, q.RevisionDatetime = NOW()
+    WHERE q.RoleQueueId = RoleQueueId;
+END //
+
 DELIMITER ;

@@ -218,3 +218,93 @@ CREATE TABLE dbo.SiteMapRole (
     RoleName VARCHAR(256) NOT NULL,
     SortOrder INT NOT NULL
 );
+
+CREATE TABLE dbo.Person (
+    PersonId INT AUTO_INCREMENT PRIMARY KEY,
+    PeopleId VARCHAR(32) NOT NULL,
+    PeopleCodeId VARCHAR(33) NOT NULL,
+    Prefix VARCHAR(32) NULL,
+    FirstName VARCHAR(128) NOT NULL,
+    MiddleName VARCHAR(128) NULL,
+    LastNamePrefix VARCHAR(32) NULL,
+    LastName VARCHAR(128) NOT NULL,
+    Suffix VARCHAR(32) NULL,
+    Nickname VARCHAR(128) NULL,
+    LegalName VARCHAR(256) NULL,
+    DisplayName VARCHAR(256) NULL,
+    Pronoun VARCHAR(32) NULL,
+    GovernmentId VARCHAR(32) NULL
+);
+
+CREATE TABLE dbo.EmailAddress (
+    EmailAddressId INT AUTO_INCREMENT PRIMARY KEY,
+    PersonId INT NOT NULL REFERENCES dbo.Person (PersonId) ON DELETE CASCADE,
+    Email VARCHAR(256) NOT NULL,
+    IsPrimary BOOLEAN NOT NULL
+);
+
+CREATE TABLE dbo.PeopleType (
+    PersonId INT NOT NULL REFERENCES dbo.Person (PersonId) ON DELETE CASCADE,
+    PeopleType VARCHAR(64) NOT NULL
+);
+
+-- A person's user name; a name belongs to one person.
+CREATE TABLE dbo.PersonUser (
+    PersonId INT PRIMARY KEY REFERENCES dbo.Person (PersonId) ON DELETE CASCADE,
+    UserName VARCHAR(256) NOT NULL UNIQUE,
+    UserStoreId INT NULL,
+    NonQualifiedUserName VARCHAR(256) NULL
+);
+
+CREATE TABLE dbo.TemporaryUser (
+    TemporaryUserId INT AUTO_INCREMENT PRIMARY KEY,
+    UserName VARCHAR(256) NOT NULL UNIQUE,
+    FirstName VARCHAR(128) NOT NULL,
+    LastName VARCHAR(128) NOT NULL,
+    Email VARCHAR(256) NULL
+);
+
+CREATE TABLE dbo.SectionAssistant (
+    SectionId INT NOT NULL,
+    AssistantId INT NOT NULL REFERENCES dbo.Person (PersonId) ON DELETE CASCADE
+);
+
+CREATE TABLE dbo.Relative (
+    RelativeId INT NOT NULL REFERENCES dbo.Person (PersonId) ON DELETE CASCADE,
+    StudentId INT NOT NULL REFERENCES dbo.Person (PersonId) ON DELETE CASCADE,
+    IsSharingAccess BOOLEAN NOT NULL
+);
+
+-- A change of a person's record-type roles; the role name comes from the mapping while it stands.
+CREATE TABLE dbo.PersonTypeRoleChange (
+    PersonTypeRoleChangeId INT AUTO_INCREMENT PRIMARY KEY,
+    PersonId INT NOT NULL REFERENCES dbo.Person (PersonId) ON DELETE CASCADE,
+    PersonTypeRoleId INT NOT NULL,
+    IsCurrent BOOLEAN NOT NULL,
+    WasDeleted BOOLEAN NOT NULL
+);
+
+CREATE TABLE dbo.RoleQueue (
+    RoleQueueId INT AUTO_INCREMENT PRIMARY KEY,
+    PersonId INT NOT NULL REFERENCES dbo.Person (PersonId) ON DELETE CASCADE,
+    SectionName VARCHAR(128) NULL,
+    Action VARCHAR(32) NULL,
+    Status VARCHAR(32) NULL,
+    RevisionById VARCHAR(32) NULL,
+    RevisionDatetime DATETIME NULL
+);
+
+-- The institution's settings, which dbo.fnGetAbtSetting reads too.
+CREATE TABLE dbo.InstitutionSetting (
+    InstitutionSettingId INT AUTO_INCREMENT PRIMARY KEY,
+    AreaName VARCHAR(64) NOT NULL,
+    SectionName VARCHAR(64) NULL,
+    LabelName VARCHAR(64) NOT NULL,
+    Setting VARCHAR(1024) NULL,
+    PersonId INT NULL,
+    CreateDatetime DATETIME NOT NULL,
+    RevisionDatetime DATETIME NOT NULL
+);
+
+INSERT INTO dbo.InstitutionSetting (AreaName, SectionName, LabelName, Setting, CreateDatetime, RevisionDatetime)
+VALUES ('SYSADMIN', 'EMAIL_ADDRESS', 'REGULAR_EXPRESSION', '^[^@\\s]+@[^@\\s]+\\.[^@\\s]+$', NOW(), NOW());
