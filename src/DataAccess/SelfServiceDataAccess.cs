@@ -2080,9 +2080,8 @@ namespace Tormevo.PowerCampus.Administration.DataAccess
         /// <summary>
         /// Maps one provisioning row. Area is unboxed as byte and then widened, because a boxed
         /// value can only be unboxed to its exact stored type. Casting the cell straight to int
-        /// would throw InvalidCastException. RoleId is cast without a DBNull check, so a NULL
-        /// RoleId column throws here. The matching update method writes a RoleId of 0 as NULL, so
-        /// such rows can exist.
+        /// would throw InvalidCastException. A NULL RoleId, which the matching update method
+        /// writes for a RoleId of 0, reads back as 0.
         /// </summary>
         private UserAccountProvision GetUserAccountProvision(System.Data.DataRow dataRow)
         {
@@ -2091,7 +2090,7 @@ namespace Tormevo.PowerCampus.Administration.DataAccess
                 AccountFormatJson = dataRow["AccountFormatJson"] is System.DBNull ? null : (string)dataRow["AccountFormatJson"],
                 AccountFormatJsonDefault = dataRow["AccountFormatJsonDefault"] is System.DBNull ? null : (string)dataRow["AccountFormatJsonDefault"],
                 Area = (int)(byte)dataRow["Area"],
-                RoleId = (int)dataRow["RoleId"],
+                RoleId = dataRow["RoleId"] is System.DBNull ? 0 : (int)dataRow["RoleId"],
                 UserAccountProvisionId = (int)dataRow["UserAccountProvisionId"],
                 UserStoreNameAuth = dataRow["UserStoreNameAuth"] is System.DBNull ? null : (string)dataRow["UserStoreNameAuth"],
                 UserStoreNameCreation = dataRow["UserStoreNameCreation"] is System.DBNull ? null : (string)dataRow["UserStoreNameCreation"],

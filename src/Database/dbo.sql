@@ -216,4 +216,177 @@ BEGIN
     WHERE q.RoleQueueId = RoleQueueId;
 END //
 
+-- IsAssigned counts the option's role rows (through CHAR(9), so that it comes back as INT and not
+-- as COUNT's BIGINT); a new option is custom and sorts after the others.
+CREATE PROCEDURE dbo.spSelSiteMapOptionsForWeb()
+BEGIN
+    SELECT o.SiteMapOptionId, o.LinkId, o.ExternalLink, o.IsCustom, o.SortOrder,
+           CAST(CAST((SELECT COUNT(*) FROM dbo.SiteMapOptionRole r WHERE r.SiteMapOptionId = o.SiteMapOptionId) AS CHAR(9)) AS INT) AS IsAssigned
+    FROM dbo.SiteMapOption o ORDER BY o.SortOrder, o.SiteMapOptionId;
+END //
+
+CREATE PROCEDURE dbo.spInsSiteMapOptionForWeb(OUT SiteMapOptionId INT, IN LinkId VARCHAR(128), IN ExternalLink VARCHAR(512))
+BEGIN
+    INSERT INTO dbo.SiteMapOption (LinkId, ExternalLink, IsCustom, SortOrder)
+    SELECT LinkId, ExternalLink, TRUE, COALESCE(MAX(o.SortOrder), 0) + 1 FROM dbo.SiteMapOption o;
+    SET SiteMapOptionId = LAST_INSERT_ID();
+END //
+
+CREATE PROCEDURE dbo.spUpdSiteMapOptionForWeb(IN SiteMapOptionId INT, IN LinkId VARCHAR(128), IN ExternalLink VARCHAR(512))
+BEGIN
+    UPDATE dbo.SiteMapOption o SET o.LinkId = LinkId, o.ExternalLink = ExternalLink WHERE o.SiteMapOptionId = SiteMapOptionId;
+END //
+
+CREATE PROCEDURE dbo.spUpdSiteMapOptionSortForWeb(IN SiteMapOptionId INT, IN SortOrder INT)
+BEGIN
+    UPDATE dbo.SiteMapOption o SET o.SortOrder = SortOrder WHERE o.SiteMapOptionId = SiteMapOptionId;
+END //
+
+CREATE PROCEDURE dbo.spDelSiteMapOptionForWeb(IN SiteMapOptionId INT)
+BEGIN
+    DELETE FROM dbo.SiteMapOption WHERE dbo.SiteMapOption.SiteMapOptionId = SiteMapOptionId;
+END //
+
+CREATE PROCEDURE dbo.spSelSiteMapOptionDetailsForWeb()
+BEGIN
+    SELECT d.SiteMapOptionDetailId, d.SiteMapOptionId, d.LinkId, d.ExternalLink, d.IsCustom, d.NameFormatCategoryId, d.SortOrder,
+           CAST(CAST((SELECT COUNT(*) FROM dbo.SiteMapOptionDetailRole r WHERE r.SiteMapOptionDetailId = d.SiteMapOptionDetailId) AS CHAR(9)) AS INT) AS IsAssigned
+    FROM dbo.SiteMapOptionDetail d ORDER BY d.SiteMapOptionId, d.SortOrder, d.SiteMapOptionDetailId;
+END //
+
+CREATE PROCEDURE dbo.spInsSiteMapOptionDetailForWeb(OUT SiteMapOptionDetailId INT, IN SiteMapOptionId INT,
+    IN LinkId VARCHAR(128), IN ExternalLink VARCHAR(512))
+BEGIN
+    INSERT INTO dbo.SiteMapOptionDetail (SiteMapOptionId, LinkId, ExternalLink, IsCustom, SortOrder)
+    SELECT SiteMapOptionId, LinkId, ExternalLink, TRUE, COALESCE(MAX(d.SortOrder), 0) + 1
+    FROM dbo.SiteMapOptionDetail d WHERE d.SiteMapOptionId = SiteMapOptionId;
+    SET SiteMapOptionDetailId = LAST_INSERT_ID();
+END //
+
+-- IsCustom arrives as the text 'True' or 'False'.
+CREATE PROCEDURE dbo.spUpdSiteMapOptionDetailForWeb(IN SiteMapOptionDetailId INT, IN LinkId VARCHAR(128),
+    IN ExternalLink VARCHAR(512), IN IsCustom VARCHAR(5), IN NameFormatCategoryId INT)
+BEGIN
+    UPDATE dbo.SiteMapOptionDetail d SET d.LinkId = LinkId, d.ExternalLink = ExternalLink, d.IsCustom = (IsCustom = 'True'),
+        d.NameFormatCategoryId = NameFormatCategoryId
+    WHERE d.SiteMapOptionDetailId = SiteMapOptionDetailId;
+END //
+
+CREATE PROCEDURE dbo.spUpdSiteMapOptionDetailSortForWeb(IN SiteMapOptionDetailId INT, IN SortOrder INT)
+BEGIN
+    UPDATE dbo.SiteMapOptionDetail d SET d.SortOrder = SortOrder WHERE d.SiteMapOptionDetailId = SiteMapOptionDetailId;
+END //
+
+CREATE PROCEDURE dbo.spDelSiteMapOptionDetailForWeb(IN SiteMapOptionDetailId INT)
+BEGIN
+    DELETE FROM dbo.SiteMapOptionDetail WHERE dbo.SiteMapOptionDetail.SiteMapOptionDetailId = SiteMapOptionDetailId;
+END //
+
+-- IsVisible arrives as the text 'True' or 'False'.
+CREATE PROCEDURE dbo.spInsSiteMapOptionRoleForWeb(OUT SiteMapOptionRoleId INT, IN SiteMapOptionId INT, IN SiteMapRoleId INT, IN IsVisible VARCHAR(5))
+BEGIN
+    INSERT INTO dbo.SiteMapOptionRole (SiteMapOptionId, SiteMapRoleId, IsVisible) VALUES (SiteMapOptionId, SiteMapRoleId, IsVisible = 'True');
+    SET SiteMapOptionRoleId = LAST_INSERT_ID();
+END //
+
+CREATE PROCEDURE dbo.spInsSiteMapOptionDetailRoleForWeb(OUT SiteMapOptionDetailRoleId INT, IN SiteMapOptionDetailId INT,
+    IN SiteMapRoleId INT, IN IsVisible VARCHAR(5))
+BEGIN
+    INSERT INTO dbo.SiteMapOptionDetailRole (SiteMapOptionDetailId, SiteMapRoleId, IsVisible)
+    VALUES (SiteMapOptionDetailId, SiteMapRoleId, IsVisible = 'True');
+    SET SiteMapOptionDetailRoleId = LAST_INSERT_ID();
+END //
+
+CREATE PROCEDURE dbo.spDelSiteMapOptionRoleForWeb(IN SiteMapOptionRoleId INT)
+BEGIN
+    DELETE FROM dbo.SiteMapOptionRole WHERE dbo.SiteMapOptionRole.SiteMapOptionRoleId = SiteMapOptionRoleId;
+END //
+
+CREATE PROCEDURE dbo.spDelSiteMapOptionDetailRoleForWeb(IN SiteMapOptionDetailRoleId INT)
+BEGIN
+    DELETE FROM dbo.SiteMapOptionDetailRole WHERE dbo.SiteMapOptionDetailRole.SiteMapOptionDetailRoleId = SiteMapOptionDetailRoleId;
+END //
+
+-- Every option, with the role's row where there is one.
+CREATE PROCEDURE dbo.spSelSiteMapOptionsByRoleForWeb(IN SiteMapRoleId INT)
+BEGIN
+    SELECT o.SiteMapOptionId, o.LinkId, o.IsCustom, r.SiteMapOptionRoleId, r.IsVisible,
+           CASE WHEN r.SiteMapOptionRoleId IS NULL THEN 0 ELSE 1 END AS IsInclude
+    FROM dbo.SiteMapOption o
+    LEFT JOIN dbo.SiteMapOptionRole r ON r.SiteMapOptionId = o.SiteMapOptionId AND r.SiteMapRoleId = SiteMapRoleId
+    ORDER BY o.SortOrder, o.SiteMapOptionId;
+END //
+
+-- Every detail of the option, with the role's row where there is one.
+CREATE PROCEDURE dbo.spSelSiteMapOptionDetailsByRoleForWeb(IN SiteMapRoleId INT, IN SiteMapOptionId INT)
+BEGIN
+    SELECT d.SiteMapOptionDetailId, d.LinkId, d.IsCustom, r.SiteMapOptionDetailRoleId, r.IsVisible,
+           CASE WHEN r.SiteMapOptionDetailRoleId IS NULL THEN 0 ELSE 1 END AS IsInclude
+    FROM dbo.SiteMapOptionDetail d
+    LEFT JOIN dbo.SiteMapOptionDetailRole r ON r.SiteMapOptionDetailId = d.SiteMapOptionDetailId AND r.SiteMapRoleId = SiteMapRoleId
+    WHERE d.SiteMapOptionId = SiteMapOptionId
+    ORDER BY d.SortOrder, d.SiteMapOptionDetailId;
+END //
+
+CREATE PROCEDURE dbo.spSelNameFormatCategoryForWeb()
+BEGIN
+    SELECT c.NameFormatCategoryId, c.Category FROM dbo.NameFormatCategory c ORDER BY c.NameFormatCategoryId;
+END //
+
+-- A NULL filter matches any.
+CREATE PROCEDURE dbo.spSelInstitutionSetting(IN AreaName VARCHAR(64), IN SectionName VARCHAR(64), IN LabelName VARCHAR(64))
+BEGIN
+    SELECT s.AreaName, s.SectionName, s.LabelName, s.Setting, s.PersonId, s.CreateDatetime, s.RevisionDatetime
+    FROM dbo.InstitutionSetting s
+    WHERE (AreaName IS NULL OR s.AreaName = AreaName) AND (SectionName IS NULL OR s.SectionName = SectionName)
+      AND (LabelName IS NULL OR s.LabelName = LabelName)
+    ORDER BY s.AreaName, s.SectionName, s.LabelName;
+END //
+
+-- Updates the setting with the same area, section and label, or inserts it.
+CREATE PROCEDURE dbo.spUpdInstitutionSetting(IN AreaName VARCHAR(64), IN SectionName VARCHAR(64), IN LabelName VARCHAR(64),
+    IN Setting VARCHAR(1024), IN PersonId INT)
+BEGIN
+    IF EXISTS (SELECT 1 FROM dbo.InstitutionSetting s
+               WHERE s.AreaName = AreaName AND s.SectionName <=> SectionName AND s.LabelName = LabelName) THEN
+        UPDATE dbo.InstitutionSetting s SET s.Setting = Setting, s.PersonId = PersonId, s.RevisionDatetime = NOW()
+        WHERE s.AreaName = AreaName AND s.SectionName <=> SectionName AND s.LabelName = LabelName;
+    ELSE
+        INSERT INTO dbo.InstitutionSetting (AreaName, SectionName, LabelName, Setting, PersonId, CreateDatetime, RevisionDatetime)
+        VALUES (AreaName, SectionName, LabelName, Setting, PersonId, NOW(), NOW());
+    END IF;
+END //
+
+CREATE PROCEDURE dbo.spSelUserAccountProvision()
+BEGIN
+    SELECT p.UserAccountProvisionId, p.Area, p.UserStoreNameAuth, p.UserStoreNameCreation, p.AccountFormatJson,
+           p.AccountFormatJsonDefault, p.RoleId, r.Name AS RoleName
+    FROM dbo.UserAccountProvision p LEFT JOIN auth.AppRole r ON r.AppRoleId = p.RoleId
+    ORDER BY p.Area, p.UserAccountProvisionId;
+END //
+
+CREATE PROCEDURE dbo.spSelUserAccountProvisionById(IN UserAccountProvisionId INT)
+BEGIN
+    SELECT p.UserAccountProvisionId, p.Area, p.UserStoreNameAuth, p.UserStoreNameCreation, p.AccountFormatJson,
+           p.AccountFormatJsonDefault, p.RoleId, r.Name AS RoleName
+    FROM dbo.UserAccountProvision p LEFT JOIN auth.AppRole r ON r.AppRoleId = p.RoleId
+    WHERE p.UserAccountProvisionId = UserAccountProvisionId;
+END //
+
+CREATE PROCEDURE dbo.spSelUserAccountProvisionByArea(IN Area INT)
+BEGIN
+    SELECT p.UserAccountProvisionId, p.Area, p.UserStoreNameAuth, p.UserStoreNameCreation, p.AccountFormatJson,
+           p.AccountFormatJsonDefault, p.RoleId, r.Name AS RoleName
+    FROM dbo.UserAccountProvision p LEFT JOIN auth.AppRole r ON r.AppRoleId = p.RoleId
+    WHERE p.Area = Area ORDER BY p.UserAccountProvisionId;
+END //
+
+CREATE PROCEDURE dbo.spUpdUserAccountProvision(IN UserAccountProvisionId INT, IN UserStoreNameAuth VARCHAR(256),
+    IN UserStoreNameCreation VARCHAR(256), IN AccountFormatJson VARCHAR(1024), IN RoleId INT, IN RevisionPersonId INT)
+BEGIN
+    UPDATE dbo.UserAccountProvision p SET p.UserStoreNameAuth = UserStoreNameAuth, p.UserStoreNameCreation = UserStoreNameCreation,
+        p.AccountFormatJson = AccountFormatJson, p.RoleId = RoleId, p.RevisionPersonId = RevisionPersonId, p.RevisionDatetime = NOW()
+    WHERE p.UserAccountProvisionId = UserAccountProvisionId;
+END //
+
 DELIMITER ;

@@ -308,3 +308,55 @@ CREATE TABLE dbo.InstitutionSetting (
 
 INSERT INTO dbo.InstitutionSetting (AreaName, SectionName, LabelName, Setting, CreateDatetime, RevisionDatetime)
 VALUES ('SYSADMIN', 'EMAIL_ADDRESS', 'REGULAR_EXPRESSION', '^[^@\\s]+@[^@\\s]+\\.[^@\\s]+$', NOW(), NOW());
+
+CREATE TABLE dbo.NameFormatCategory (
+    NameFormatCategoryId INT PRIMARY KEY,
+    Category VARCHAR(64) NOT NULL
+);
+
+INSERT INTO dbo.NameFormatCategory (NameFormatCategoryId, Category) VALUES (1, 'Formal'), (2, 'Informal'), (3, 'Legal');
+
+CREATE TABLE dbo.SiteMapOption (
+    SiteMapOptionId INT AUTO_INCREMENT PRIMARY KEY,
+    LinkId VARCHAR(128) NULL,
+    ExternalLink VARCHAR(512) NULL,
+    IsCustom BOOLEAN NOT NULL,
+    SortOrder INT NOT NULL
+);
+
+CREATE TABLE dbo.SiteMapOptionDetail (
+    SiteMapOptionDetailId INT AUTO_INCREMENT PRIMARY KEY,
+    SiteMapOptionId INT NOT NULL REFERENCES dbo.SiteMapOption (SiteMapOptionId) ON DELETE CASCADE,
+    LinkId VARCHAR(128) NULL,
+    ExternalLink VARCHAR(512) NULL,
+    IsCustom BOOLEAN NOT NULL,
+    NameFormatCategoryId INT NULL REFERENCES dbo.NameFormatCategory (NameFormatCategoryId),
+    SortOrder INT NOT NULL
+);
+
+CREATE TABLE dbo.SiteMapOptionRole (
+    SiteMapOptionRoleId INT AUTO_INCREMENT PRIMARY KEY,
+    SiteMapOptionId INT NOT NULL REFERENCES dbo.SiteMapOption (SiteMapOptionId) ON DELETE CASCADE,
+    SiteMapRoleId INT NOT NULL REFERENCES dbo.SiteMapRole (SiteMapRoleId) ON DELETE CASCADE,
+    IsVisible BOOLEAN NOT NULL
+);
+
+CREATE TABLE dbo.SiteMapOptionDetailRole (
+    SiteMapOptionDetailRoleId INT AUTO_INCREMENT PRIMARY KEY,
+    SiteMapOptionDetailId INT NOT NULL REFERENCES dbo.SiteMapOptionDetail (SiteMapOptionDetailId) ON DELETE CASCADE,
+    SiteMapRoleId INT NOT NULL REFERENCES dbo.SiteMapRole (SiteMapRoleId) ON DELETE CASCADE,
+    IsVisible BOOLEAN NOT NULL
+);
+
+-- How user accounts are provisioned for an area; RoleId is an auth.AppRole, NULL for none.
+CREATE TABLE dbo.UserAccountProvision (
+    UserAccountProvisionId INT AUTO_INCREMENT PRIMARY KEY,
+    Area TINYINT UNSIGNED NOT NULL,
+    UserStoreNameAuth VARCHAR(256) NULL,
+    UserStoreNameCreation VARCHAR(256) NULL,
+    AccountFormatJson VARCHAR(1024) NULL,
+    AccountFormatJsonDefault VARCHAR(1024) NULL,
+    RoleId INT NULL,
+    RevisionPersonId INT NULL,
+    RevisionDatetime DATETIME NULL
+);
