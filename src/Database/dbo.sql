@@ -359,26 +359,17 @@ END //
 
 CREATE PROCEDURE dbo.spSelUserAccountProvision()
 BEGIN
-    SELECT p.UserAccountProvisionId, p.Area, p.UserStoreNameAuth, p.UserStoreNameCreation, p.AccountFormatJson,
-           p.AccountFormatJsonDefault, p.RoleId, r.Name AS RoleName
-    FROM dbo.UserAccountProvision p LEFT JOIN auth.AppRole r ON r.AppRoleId = p.RoleId
-    ORDER BY p.Area, p.UserAccountProvisionId;
+    SELECT * FROM dbo.vwUserAccountProvision p ORDER BY p.Area, p.UserAccountProvisionId;
 END //
 
 CREATE PROCEDURE dbo.spSelUserAccountProvisionById(IN UserAccountProvisionId INT)
 BEGIN
-    SELECT p.UserAccountProvisionId, p.Area, p.UserStoreNameAuth, p.UserStoreNameCreation, p.AccountFormatJson,
-           p.AccountFormatJsonDefault, p.RoleId, r.Name AS RoleName
-    FROM dbo.UserAccountProvision p LEFT JOIN auth.AppRole r ON r.AppRoleId = p.RoleId
-    WHERE p.UserAccountProvisionId = UserAccountProvisionId;
+    SELECT * FROM dbo.vwUserAccountProvision p WHERE p.UserAccountProvisionId = UserAccountProvisionId;
 END //
 
 CREATE PROCEDURE dbo.spSelUserAccountProvisionByArea(IN Area INT)
 BEGIN
-    SELECT p.UserAccountProvisionId, p.Area, p.UserStoreNameAuth, p.UserStoreNameCreation, p.AccountFormatJson,
-           p.AccountFormatJsonDefault, p.RoleId, r.Name AS RoleName
-    FROM dbo.UserAccountProvision p LEFT JOIN auth.AppRole r ON r.AppRoleId = p.RoleId
-    WHERE p.Area = Area ORDER BY p.UserAccountProvisionId;
+    SELECT * FROM dbo.vwUserAccountProvision p WHERE p.Area = Area ORDER BY p.UserAccountProvisionId;
 END //
 
 CREATE PROCEDURE dbo.spUpdUserAccountProvision(IN UserAccountProvisionId INT, IN UserStoreNameAuth VARCHAR(256),

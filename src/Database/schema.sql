@@ -360,3 +360,9 @@ CREATE TABLE dbo.UserAccountProvision (
     RevisionPersonId INT NULL,
     RevisionDatetime DATETIME NULL
 );
+
+-- A provision with the name of its role.
+CREATE VIEW dbo.vwUserAccountProvision AS
+SELECT p.UserAccountProvisionId, p.Area, p.UserStoreNameAuth, p.UserStoreNameCreation, p.AccountFormatJson,
+       p.AccountFormatJsonDefault, p.RoleId, r.Name AS RoleName
+FROM dbo.UserAccountProvision p LEFT JOIN auth.AppRole r ON r.AppRoleId = p.RoleId;

@@ -33,16 +33,6 @@ namespace Tormevo.PowerCampus.Administration.Tests
             return (int)command.LastInsertedId;
         }
 
-        public static object Scalar(string connectionName, string sql, params (string Name, object Value)[] parameters)
-        {
-            using var connection = new MySqlConnection(ConfigurationManager.ConnectionStrings[connectionName].ConnectionString);
-            connection.Open();
-            using var command = new MySqlCommand(sql, connection);
-            foreach (var (name, value) in parameters)
-                command.Parameters.AddWithValue(name, value ?? DBNull.Value);
-            return command.ExecuteScalar();
-        }
-
         public static int Auth(string sql, params (string, object)[] parameters) => Execute("PowerCampus.Auth", sql, parameters);
 
         public static int Dbo(string sql, params (string, object)[] parameters) => Execute("PowerCampus", sql, parameters);
