@@ -75,7 +75,7 @@ namespace Tormevo.PowerCampus.Administration.Tests
         public void CatalogLookupsAnswerNoneAndZeroWhenNothingIsTied()
         {
             var service = new AppCatalogService();
-            var id = new ApplicationService().Create(AppCatalogId.None, new Application { ApplicationGuid = Guid.NewGuid(), Name = TestData.Unique("App") });
+            var id = TestData.NewApplication();
             TestData.Auth("UPDATE auth.AppCatalog SET ApplicationId = NULL WHERE AppCatalogId = 1");
 
             Assert.Contains(service.Get(), c => c.AppCatalogId == (int)AppCatalogId.Pocket && c.Name == "Pocket");

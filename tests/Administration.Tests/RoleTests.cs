@@ -13,13 +13,10 @@ namespace Tormevo.PowerCampus.Administration.Tests
     {
         private readonly AppRoleService _roles = new AppRoleService();
 
-        internal static int NewApplication() =>
-            new ApplicationService().Create(AppCatalogId.None, new Application { ApplicationGuid = Guid.NewGuid(), Name = TestData.Unique("App") });
-
         [Fact]
         public async Task CreateFindUpdateAndDeleteARole()
         {
-            var applicationId = NewApplication();
+            var applicationId = TestData.NewApplication();
             var name = TestData.Unique("Role");
             await Assert.ThrowsAsync<ArgumentNullException>(() => _roles.Create(null));
             await _roles.Create(new AppRole { ApplicationId = applicationId, Name = name });
@@ -40,7 +37,7 @@ namespace Tormevo.PowerCampus.Administration.Tests
         [Fact]
         public async Task RolesCarryTheRecordTypesLinkedByName()
         {
-            var applicationId = NewApplication();
+            var applicationId = TestData.NewApplication();
             var name = TestData.Unique("Role");
             await _roles.Create(new AppRole { ApplicationId = applicationId, Name = name });
             var recordTypeId = TestData.Dbo("INSERT INTO dbo.RecordType (RecordType, RecordTypeDesc, IsPeopleType) VALUES (@code, 'Staff', 1)", ("@code", TestData.Unique("T")));
@@ -57,7 +54,7 @@ namespace Tormevo.PowerCampus.Administration.Tests
         [Fact]
         public async Task SynchronizeAddsTheStandardRolesAndTheirSiteMapRolesOnce()
         {
-            var applicationId = NewApplication();
+            var applicationId = TestData.NewApplication();
             var name = TestData.Unique("Role");
             await _roles.Create(new AppRole { ApplicationId = applicationId, Name = name });
 
@@ -75,7 +72,7 @@ namespace Tormevo.PowerCampus.Administration.Tests
         public void ClaimsOfAnApplication()
         {
             var service = new AppClaimService();
-            var applicationId = NewApplication();
+            var applicationId = TestData.NewApplication();
             Assert.Throws<ArgumentNullException>(() => service.Create(null));
             Assert.True(service.CreateDefault(applicationId));
             Assert.Contains(service.Get(applicationId, null), c => c.Name == "Users.View");
@@ -94,7 +91,7 @@ namespace Tormevo.PowerCampus.Administration.Tests
         [Fact]
         public async Task RoleClaimsByRoleAndByGroup()
         {
-            var applicationId = NewApplication();
+            var applicationId = TestData.NewApplication();
             var claims = new AppClaimService();
             claims.Create(new AppClaim { ApplicationId = applicationId, Name = "Grades.View" });
             claims.Create(new AppClaim { ApplicationId = applicationId, Name = "Grades.Edit" });

@@ -90,7 +90,7 @@ namespace Tormevo.PowerCampus.Administration.Tests
             Assert.Null(_data.GetUserAccountProvisionByArea(201));
             Assert.Null(_data.GetUserAccountProvisionById(int.MaxValue));
 
-            var applicationId = RoleTests.NewApplication();
+            var applicationId = TestData.NewApplication();
             new AppRoleService().Synchronize(applicationId);
             var roleId = new AppRoleService().Get(applicationId, "SEC").Single().Id;
             _data.UpdateUserAccountProvision(new UserAccountProvision { UserAccountProvisionId = id, UserStoreNameAuth = "Directory", AccountFormatJson = "{\"a\":1}", RoleId = roleId, RevisionPersonId = 1 });

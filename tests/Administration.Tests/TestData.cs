@@ -37,13 +37,17 @@ namespace Tormevo.PowerCampus.Administration.Tests
 
         public static int Dbo(string sql, params (string, object)[] parameters) => Execute("PowerCampus", sql, parameters);
 
+        /// <summary>A new application under no catalog.</summary>
+        public static int NewApplication() =>
+            new ApplicationService().Create(AppCatalogId.None, new Application { ApplicationGuid = Guid.NewGuid(), Name = Unique("App") });
+
         /// <summary>
         /// A new application with the defaults the Pocket catalog seeds, made by the same calls
         /// without moving the shared Pocket catalog row.
         /// </summary>
         public static int SeededApplication()
         {
-            var id = new ApplicationService().Create(AppCatalogId.None, new Application { ApplicationGuid = Guid.NewGuid(), Name = Unique("App") });
+            var id = NewApplication();
             new AppRoleService().Synchronize(id);
             new AppClaimDA().CreateDefaults(id);
             new AppAreaDA().CreateDefaults(id);
