@@ -289,7 +289,7 @@ BEGIN
     SET AppAreaCreationModeId = LAST_INSERT_ID();
 END //
 
--- One creation mode for each of the application's areas that has none, on its first store, with the
+-- One creation mode for each of the application's areas that has none, on its seeded 'Local' store, with the
 -- SSV role and the enterprise's default user name format.
 CREATE PROCEDURE auth.spInsDefaultAppAreaCreationModeByApplication(IN ApplicationId INT, OUT ReturnStatus INT)
 BEGIN
@@ -298,7 +298,7 @@ BEGIN
     SELECT a.AppAreaId, UUID(), a.Name, s.AppStoreId, s.AppStoreId,
            auth.fnGetAppSetting('ENTERPRISE', 'AreaCreationMode', 'DefaultUserNameFormat'), r.AppRoleId
     FROM auth.AppArea a
-    JOIN auth.AppStore s ON s.AppStoreId = (SELECT MIN(s2.AppStoreId) FROM auth.AppStore s2 WHERE s2.ApplicationId = a.ApplicationId)
+    JOIN auth.AppStore s ON s.AppStoreId = (SELECT MIN(s2.AppStoreId) FROM auth.AppStore s2 WHERE s2.ApplicationId = a.ApplicationId AND s2.Name = 'Local')
     JOIN auth.AppRole r ON r.AppRoleId = (SELECT MIN(r2.AppRoleId) FROM auth.AppRole r2 WHERE r2.ApplicationId = a.ApplicationId AND r2.Name = 'SSV')
     WHERE a.ApplicationId = ApplicationId
       AND NOT EXISTS (SELECT 1 FROM auth.AppAreaCreationMode m WHERE m.AppAreaId = a.AppAreaId);
@@ -363,9 +363,9 @@ CREATE PROCEDURE auth.spUpdAppSettingUsernameExample(IN FirstName VARCHAR(1024),
     IN LastName VARCHAR(1024), IN Email VARCHAR(1024), IN GovernmentId VARCHAR(1024), IN PeopleId VARCHAR(1024))
 BEGIN
     UPDATE auth.AppSetting s
-    SET s.Setting = CASE s.LabelName WHEN 'FirstName' THEN FirstName WHEN 'MiddleName' THEN MiddleName
+    SET s.Setting = COALESCE(CASE s.LabelName WHEN 'FirstName' THEN FirstName WHEN 'MiddleName' THEN MiddleName
                                      WHEN 'LastName' THEN LastName WHEN 'Email' THEN Email
-                                     WHEN 'GovernmentId' THEN GovernmentId WHEN 'PeopleId' THEN PeopleId END
+                                     WHEN 'GovernmentId' THEN GovernmentId WHEN 'PeopleId' THEN PeopleId END, '')
     WHERE s.AreaName = 'UserAccount' AND s.SectionName = 'UsernameExample';
 END //
 
@@ -488,15 +488,16 @@ BEGIN
 END //
 
 -- A failed attempt counts toward the creation store policy's MaximumLoginAttempts where it
--- enforces lockout; at that count the user is locked out.
+-- enforces lockout; at that count the user is locked out. The count is set last: MariaDB applies the
+-- SET list left to right, so the checks before it see the count before this attempt.
 CREATE PROCEDURE auth.spUpdUserLoginAttempt(IN AppUserId INT)
 BEGIN
     UPDATE auth.AppUser u
     LEFT JOIN auth.AppStore s ON s.AppStoreId = u.CreationAppStoreId
     LEFT JOIN auth.AppPasswordPolicy p ON p.AppPasswordPolicyId = s.AppPasswordPolicyId
-    SET u.FailedLoginAttempts = u.FailedLoginAttempts + 1,
-        u.LastLockout = IF(p.EnforceLockout AND u.FailedLoginAttempts + 1 >= p.MaximumLoginAttempts, NOW(), u.LastLockout),
-        u.IsLockedOut = u.IsLockedOut OR COALESCE(p.EnforceLockout AND u.FailedLoginAttempts + 1 >= p.MaximumLoginAttempts, 0)
+    SET u.LastLockout = IF(p.EnforceLockout AND u.FailedLoginAttempts + 1 >= p.MaximumLoginAttempts, NOW(), u.LastLockout),
+        u.IsLockedOut = u.IsLockedOut OR COALESCE(p.EnforceLockout AND u.FailedLoginAttempts + 1 >= p.MaximumLoginAttempts, 0),
+        u.FailedLoginAttempts = u.FailedLoginAttempts + 1
     WHERE u.AppUserId = AppUserId;
 END //
 
@@ -513,7 +514,7 @@ BEGIN
     DECLARE remainingAttempts, remainingTime, changePassword INT;
     SELECT u.IsLockedOut AND (u.LastLockout IS NULL OR p.LockoutMinutes IS NULL
                               OR NOW() < u.LastLockout + INTERVAL p.LockoutMinutes MINUTE),
-           CASE WHEN p.EnforceLockout THEN GREATEST(p.MaximumLoginAttempts - u.FailedLoginAttempts, 0) END,
+           CASE WHEN p.EnforceLockout THEN GREATEST(CAST(p.MaximumLoginAttempts AS SIGNED) - u.FailedLoginAttempts, 0) END,
            CASE WHEN u.IsLockedOut AND NOW() < u.LastLockout + INTERVAL p.LockoutMinutes MINUTE
                 THEN CEILING(TIMESTAMPDIFF(SECOND, NOW(), u.LastLockout + INTERVAL p.LockoutMinutes MINUTE) / 60) END,
            u.ChangePasswordAtNextLogon

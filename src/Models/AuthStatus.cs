@@ -2,6 +2,6 @@ namespace Tormevo.PowerCampus.Administration.Models
 {
     public enum AuthStatus
     {
-        LockedOut
+        LockedOut = 1
     }
 }

@@ -479,8 +479,8 @@ namespace Tormevo.PowerCampus.Administration.Service
                         await IdentityUserManager.RemoveFromRolesAsync(user, previousRoles);
                     }
 
-                    // Add roles
-                    await IdentityUserManager.AddToRolesAsync(user, roles);
+                    // Add the roles the user does not hold yet: AddToRolesAsync stops at the first one it holds
+                    await IdentityUserManager.AddToRolesAsync(user, roles.Except(await IdentityUserManager.GetRolesAsync(user)));
                 }
             }
             catch (Exception ex)

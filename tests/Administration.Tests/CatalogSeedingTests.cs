@@ -31,6 +31,19 @@ namespace Tormevo.PowerCampus.Administration.Tests
             Assert.True(roleService.IsCreationModeDefault(mode.DefaultRoleId));
             Assert.False(roleService.IsCreationModeDefault(roles.Single(r => r.Name == "SEC").Id));
         }
+
+        [Fact]
+        public void SeedingAnApplicationThatHasAStoreCreatesUsersInTheSeededStore()
+        {
+            var id = TestData.NewApplication();
+            new AppStoreService().Save(new AppStore { ApplicationId = id, Name = "Directory", Mode = 1 });
+
+            new AppCatalogService().Update(AppCatalogId.Pocket, id);
+
+            var area = Assert.Single(new AppAreaService().GetAppArea(id));
+            var mode = Assert.Single(new AppAreaCreationModeService().GetByAppAreaId(area.AppAreaId));
+            Assert.Equal("Local", new AppStoreService().GetStoreById(mode.CreationAppStoreId).Name);
+        }
     }
 
     public class AreaStoreAndPolicyTests
@@ -180,9 +193,10 @@ namespace Tormevo.PowerCampus.Administration.Tests
             var example = service.GetUsernameExample();
             Assert.Equal("Jane", example.FirstName);
             example.LastName = TestData.Unique("Last");
+            example.MiddleName = null;
             Assert.True(service.UpdateUsernameExample(example));
-            Assert.Equal(example.LastName, service.GetUsernameExample().LastName);
-            Assert.Equal("Jane", service.GetUsernameExample().FirstName);
+            var updated = service.GetUsernameExample();
+            Assert.Equal((example.LastName, "Jane", string.Empty), (updated.LastName, updated.FirstName, updated.MiddleName));
         }
     }
 }

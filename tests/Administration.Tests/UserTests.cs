@@ -176,7 +176,7 @@ namespace Tormevo.PowerCampus.Administration.Tests
             Assert.Empty(await roles.GetByUser(first.Id));
 
             await roles.UpdateByUser(new[] { first.Id, second.Id }, new[] { "A", "C" }, false);
-            await roles.UpdateByUser(new[] { second.Id }, new[] { "D" }, false);
+            await roles.UpdateByUser(new[] { second.Id }, new[] { "A", "D" }, false);
             Assert.Equal(new[] { "A", "C", "D" }, await roles.GetByUser(second.Id));
             await roles.UpdateByUser(new[] { second.Id }, new[] { "C", "D" }, true);
             Assert.Equal(new[] { "C", "D" }, await roles.GetByUser(second.Id));
@@ -217,22 +217,28 @@ namespace Tormevo.PowerCampus.Administration.Tests
         {
             var users = new AppUserDA();
             var user = await NewUser();
-            PolicyOnStore(new AppPasswordPolicy { Name = "Lockout", MinimumLength = 8, EnforceLockout = true, MaximumLoginAttempts = 2, LockoutMinutes = 15 });
+            PolicyOnStore(new AppPasswordPolicy { Name = "Lockout", MinimumLength = 8, EnforceLockout = true, MaximumLoginAttempts = 3, LockoutMinutes = 15 });
 
             Assert.True(users.UpdateLoginAttempt(user.Id));
             var detail = users.GetLockoutDetail(user.Id);
-            Assert.Equal((AuthStatus)0, detail.Status);
-            Assert.Equal(1, detail.Attempt.RemainingAttempts);
+            Assert.NotEqual(AuthStatus.LockedOut, detail.Status);
+            Assert.Equal(2, detail.Attempt.RemainingAttempts);
 
             Assert.True(users.UpdUserSuccessfulLogin(user.Id));
-            Assert.Equal(2, users.GetLockoutDetail(user.Id).Attempt.RemainingAttempts);
+            Assert.Equal(3, users.GetLockoutDetail(user.Id).Attempt.RemainingAttempts);
             Assert.NotNull(users.Get(user.Id).LastLogin);
 
             users.UpdateLoginAttempt(user.Id);
             users.UpdateLoginAttempt(user.Id);
             detail = users.GetLockoutDetail(user.Id);
+            Assert.NotEqual(AuthStatus.LockedOut, detail.Status);
+            Assert.Equal(1, detail.Attempt.RemainingAttempts);
+            users.UpdateLoginAttempt(user.Id);
+            detail = users.GetLockoutDetail(user.Id);
             Assert.Equal(AuthStatus.LockedOut, detail.Status);
             Assert.Equal(15, detail.Attempt.RemainingLockedOutTime);
+            Assert.True(users.UpdateLoginAttempt(user.Id));
+            Assert.Equal(0, users.GetLockoutDetail(user.Id).Attempt.RemainingAttempts);
             Assert.True(users.Get(user.Id).LockoutEnabled);
         }
     }
