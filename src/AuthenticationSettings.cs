@@ -351,9 +351,9 @@ namespace Tormevo.PowerCampus.Administration
          set { this["ServiceProviderPrivateKeyFilename"] = value; }
       }
       [ConfigurationProperty("ServiceProviderPrivateKeyPassword")]
-      public int ServiceProviderPrivateKeyPassword
+      public string ServiceProviderPrivateKeyPassword
       {
-         get { return ((int)this["ServiceProviderPrivateKeyPassword"]); }
+         get { return ((string)this["ServiceProviderPrivateKeyPassword"]); }
          set { this["ServiceProviderPrivateKeyPassword"] = value; }
       }
       [ConfigurationProperty("ServiceProviderSsoPath")]

@@ -767,17 +767,17 @@ namespace Tormevo.PowerCampus.Administration.DataAccess
                 var r = new List<PeopleUser>();
                 foreach (System.Data.DataRow drCurrent in data.Rows)
                 {
-                    // FirstName, LastName, MiddleName, PeopleCodeId, PeopleId and UserName are
-                    // cast without DBNull checks. A NULL in any of them throws
-                    // InvalidCastException, which is logged and rethrown, so the whole search
-                    // fails rather than returning partial results.
+                    // FirstName, LastName, PeopleCodeId, PeopleId and UserName are cast without
+                    // DBNull checks. A NULL in any of them throws InvalidCastException, which is
+                    // logged and rethrown, so the whole search fails rather than returning
+                    // partial results.
                     r.Add(new PeopleUser
                     {
                         DisplayName = (drCurrent["DisplayName"] is System.DBNull ? null : (string)drCurrent["DisplayName"]),
                         FirstName = ((string)drCurrent["FirstName"]),
                         LastName = ((string)drCurrent["LastName"]),
                         LastNamePrefix = (drCurrent["LastNamePrefix"] is System.DBNull ? null : (string)drCurrent["LastNamePrefix"]),
-                        MiddleName = ((string)drCurrent["MiddleName"]),
+                        MiddleName = (drCurrent["MiddleName"] is System.DBNull ? null : (string)drCurrent["MiddleName"]),
                         PeopleCodeId = ((string)drCurrent["PeopleCodeId"]),
                         PeopleId = ((string)drCurrent["PeopleId"]),
                         PersonId = ((int)drCurrent["PersonId"]),

@@ -140,7 +140,7 @@ END //
 CREATE PROCEDURE dbo.spSelPersonUserSearchForWeb(IN Keyword VARCHAR(256), IN UserName VARCHAR(256), IN PeopleId VARCHAR(32),
     IN DisplayName VARCHAR(256), IN MiddleName VARCHAR(128), IN LastNamePrefix VARCHAR(32), IN LastName VARCHAR(128))
 BEGIN
-    SELECT p.PersonId, p.PeopleId, p.PeopleCodeId, p.Prefix, p.FirstName, COALESCE(p.MiddleName, '') AS MiddleName,
+    SELECT p.PersonId, p.PeopleId, p.PeopleCodeId, p.Prefix, p.FirstName, p.MiddleName,
            p.LastNamePrefix, p.LastName, p.Suffix, p.DisplayName, p.Pronoun, u.UserName
     FROM dbo.Person p JOIN dbo.PersonUser u ON u.PersonId = p.PersonId
     WHERE (Keyword IS NULL OR CONCAT_WS(' ', p.FirstName, p.MiddleName, p.LastName, p.DisplayName, u.UserName, p.PeopleId)

@@ -327,7 +327,7 @@ namespace Tormevo.PowerCampus.Administration.Service
                 };
                     
                     // Create the missing AspNetRole
-                    this.Create(role).ConfigureAwait(false);
+                    this.Create(role).GetAwaiter().GetResult();
 
                     // Added to the local list so that the site map loop below also gives the new
                     // role an entry.
@@ -344,7 +344,7 @@ namespace Tormevo.PowerCampus.Administration.Service
                     };
 
                     // Create the missing AspNetRole
-                    this.Create(role).ConfigureAwait(false);
+                    this.Create(role).GetAwaiter().GetResult();
 
                     appRoles.Add(role);
                 }

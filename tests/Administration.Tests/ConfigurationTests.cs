@@ -12,6 +12,7 @@ namespace Tormevo.PowerCampus.Administration.Tests
             Assert.Equal("ldap.campus.test", authentication.ActiveDirectory["Campus"].Server);
             Assert.Equal("urn:campus:admin", authentication.ADFS["Federation"].WtRealm);
             Assert.True(authentication.SAML["Shibboleth"].Enabled);
+            Assert.Equal("0k3y", authentication.SAML["Shibboleth"].ServiceProviderPrivateKeyPassword);
             Assert.Null(authentication.ActiveDirectory["Elsewhere"]);
             Assert.Null(authentication.SAML["Campus"]);
 

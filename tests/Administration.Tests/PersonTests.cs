@@ -60,7 +60,9 @@ namespace Tormevo.PowerCampus.Administration.Tests
             Assert.True(_data.UpdateUserName(firstName + "2", first.PersonId));
 
             Assert.Equal(first.PersonId, _data.GetPeopleUsers(new UserSearchParameters { Keyword = firstName + "2" }).Single().PersonId);
-            Assert.Equal(second.PersonId, _data.GetPeopleUsers(new UserSearchParameters { Keyword = second.PeopleId }).Single().PersonId);
+            TestData.Dbo("UPDATE dbo.Person SET MiddleName = NULL WHERE PersonId = @p", ("@p", second.PersonId));
+            var found = _data.GetPeopleUsers(new UserSearchParameters { Keyword = second.PeopleId }).Single();
+            Assert.Equal((second.PersonId, (string)null), (found.PersonId, found.MiddleName));
             Assert.Equal(second.PersonId, _data.GetPeopleUsers(new UserSearchParameters { Keyword = "Alan", Username = secondName }).Single().PersonId);
             Assert.Empty(_data.GetPeopleUsers(new UserSearchParameters { Keyword = "Alan", Username = firstName + "2" }));
 

@@ -66,6 +66,9 @@ namespace Tormevo.PowerCampus.Administration.Tests
             var siteMapRoles = new SelfServiceDataAccess().GetSiteMapRoles();
             Assert.Single(siteMapRoles, s => s.RoleName == name);
             Assert.Contains(siteMapRoles, s => s.RoleName == "SEC");
+
+            // No application: creating its SEC role fails, and so does the run.
+            Assert.ThrowsAny<Exception>(() => _roles.Synchronize(int.MaxValue));
         }
 
         [Fact]
