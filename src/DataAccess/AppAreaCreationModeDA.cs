@@ -145,8 +145,7 @@ namespace Tormevo.PowerCampus.Administration.DataAccess
             {
                 spName = "auth.spGetAppAreaCreationModeByArea";
                 DbCommand cmd = _database.GetStoredProcCommand(spName);
-                // The id is sent as a 16-bit value, so it must lie between -32768 and 32767.
-                _database.AddInParameter(cmd, "AppAreaId", DbType.Int16, appAreaId);
+                _database.AddInParameter(cmd, "AppAreaId", DbType.Int32, appAreaId);
                 var ds = new DataSet();
                 // This table name must equal the one GetAppAreaCreationMode looks up, or the
                 // result comes back empty.
@@ -356,11 +355,9 @@ namespace Tormevo.PowerCampus.Administration.DataAccess
             // 0 to 255 minutes.
             if (dataRow.Table.Columns.Contains("SessionTimeoutMinute"))
                 appAreaCreationMode.SessionTimeoutMinutes = (byte) dataRow["SessionTimeoutMinute"];
-            // AppAreaCreationModeGuid is written into RoleGuid, and a RoleGuid column further down
-            // overwrites it. When both columns are present, RoleGuid comes from the RoleGuid
-            // column, so this order decides the result.
+            // The mode's guid also comes under the name AppAreaCreationModeGuid.
             if (dataRow.Table.Columns.Contains("AppAreaCreationModeGuid"))
-                appAreaCreationMode.RoleGuid = (Guid) dataRow["AppAreaCreationModeGuid"];
+                appAreaCreationMode.AreaCreationModeGuid = (Guid) dataRow["AppAreaCreationModeGuid"];
             if (dataRow.Table.Columns.Contains("CreationStoreGuid"))
                 appAreaCreationMode.CreationStoreGuid = (Guid) dataRow["CreationStoreGuid"];
             if (dataRow.Table.Columns.Contains("AuthenticationStoreGuid"))

@@ -59,9 +59,7 @@ namespace Tormevo.PowerCampus.Administration.DataAccess
             {
                 storedProcedure = "auth.spGetAppAreaByApplication";
                 var command = _database.GetStoredProcCommand(storedProcedure);
-                // The id is sent as Int16, so an application id above 32767 cannot be passed here
-                // even though the argument is an int.
-                _database.AddInParameter(command, "ApplicationId", DbType.Int16, applicationId);
+                _database.AddInParameter(command, "ApplicationId", DbType.Int32, applicationId);
 
                 var dataSet = new DataSet();
                 _database.LoadDataSet(command, dataSet, "AppArea");

@@ -65,9 +65,7 @@ namespace Tormevo.PowerCampus.Administration.DataAccess
 
                 var dbCommand = _database.GetStoredProcCommand(procedureName);
 
-                // The id is sent as Int16, so an application id above 32767 cannot be passed
-                // through this parameter.
-                _database.AddInParameter(dbCommand, "ApplicationId", DbType.Int16, applicationId);
+                _database.AddInParameter(dbCommand, "ApplicationId", DbType.Int32, applicationId);
 
                 var dataSet = new DataSet();
                 // The table name given here must match the one GetAppPasswordPolicies reads, or
@@ -143,9 +141,7 @@ namespace Tormevo.PowerCampus.Administration.DataAccess
 
                 var dbCommand = _database.GetStoredProcCommand(procedureName);
 
-                // Sent as Int16 like the application id in Get, so policy ids above 32767 cannot
-                // be passed here.
-                _database.AddInParameter(dbCommand, "AppPasswordPolicyId", DbType.Int16, appPasswordPolicyId);
+                _database.AddInParameter(dbCommand, "AppPasswordPolicyId", DbType.Int32, appPasswordPolicyId);
 
                 var dataSet = new DataSet();
                 _database.LoadDataSet(dbCommand, dataSet, "AppPasswordPolicy");

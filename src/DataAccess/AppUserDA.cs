@@ -342,7 +342,7 @@ namespace Tormevo.PowerCampus.Administration.DataAccess
                 // The exception message is added to the log text as well as the exception itself.
                 logDetail.Message = "Unable to execute " + sProcName + " - " + ex.Message;
                 logDetail.Exception = ex;
-                logDetail.Layer = typeof(AppAreaCreationModeDA).FullName;
+                logDetail.Layer = typeof(AppUserDA).FullName;
                 LoggerHelper.LogError(logDetail);
                 throw;
             }
@@ -544,9 +544,10 @@ namespace Tormevo.PowerCampus.Administration.DataAccess
                 logDetail.Layer = typeof(AppUserDA).FullName;
                 LoggerHelper.LogError(logDetail);
 
-                // The transaction is null if opening the connection or beginning the transaction
-                // threw, and the null-conditional skips the rollback in that case.
-                tran?.Rollback();
+                // Closing the connection at the end of the using block has already rolled back the
+                // transaction, so only one that still has its connection is rolled back here.
+                if (tran?.Connection != null)
+                    tran.Rollback();
 
                 return false;
             }

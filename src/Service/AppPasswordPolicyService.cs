@@ -64,10 +64,10 @@ namespace Tormevo.PowerCampus.Administration.Service
                     return appPasswordPolicy;
                 }
 
-                // If no store of the application matches the creation store id, appStore is null
-                // and the next line throws, which the catch logs and rethrows.
+                // A creation store id that matches no store of the application is logged like a
+                // store without a policy.
                 var appStore = appStoreService.Get(applicationId).Where(x => x.AppStoreId == appAreaCreationMode.CreationAppStoreId).FirstOrDefault();
-                if (appStore.AppPasswordPolicyId != null)
+                if (appStore?.AppPasswordPolicyId != null)
                     appPasswordPolicy = Get(applicationId).Where(x => x.AppPasswordPolicyId == appStore.AppPasswordPolicyId).FirstOrDefault();
                 else
                 {

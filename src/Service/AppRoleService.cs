@@ -469,8 +469,10 @@ namespace Tormevo.PowerCampus.Administration.Service
                 // changes.
                 foreach (var userId in userIds)
                 {
-                    // Get user
+                    // Get user; an unknown user ID is skipped
                     var user = await AppUserService.Get(userId);
+                    if (user == null)
+                        continue;
 
                     if (replaceRoles)
                     {
