@@ -151,9 +151,9 @@ namespace Tormevo.PowerCampus.Administration.Service
 
                 var appStore = appStoreDA.GetUserStoreById(appUser.CreationAppStoreId.Value);
 
-                // A store without a policy id is logged as an error and yields null rather than an
-                // exception.
-                if (appStore.AppPasswordPolicyId.HasValue)
+                // A store that no longer exists or has no policy id is logged as an error and
+                // yields null rather than an exception.
+                if (appStore?.AppPasswordPolicyId != null)
                     return this.AppPasswordPolicyDA.GetById(appStore.AppPasswordPolicyId.Value);
 
                 var logDetail = new LogDetail { Layer = typeof(AppPasswordPolicyService).FullName, Message = "The app store does not have password policy." };

@@ -528,8 +528,10 @@ namespace Tormevo.PowerCampus.Administration.Service
                     // For each userId
                     foreach (var userId in appUserRoleFields.AppUserIds)
                     {
-                        // Get user
+                        // Get user; an unknown user ID is skipped
                         var user = await AppUserService.Get(userId);
+                        if (user == null)
+                            continue;
 
                         // Update the SecurityStamp
                         await IdentityUserManager.UpdateSecurityStampAsync(user);
