@@ -67,18 +67,18 @@ namespace Tormevo.PowerCampus.Administration.DataAccess
 
                 _database.AddInParameter(dbCommand, "@AppUserId", DbType.Int32, appUserId);
 
-                DataSet dsAppStoreCreationMode = new DataSet();
+                DataSet dsAppUser = new DataSet();
 
-                _database.LoadDataSet(dbCommand, dsAppStoreCreationMode, "AppUser");
+                _database.LoadDataSet(dbCommand, dsAppUser, "AppUser");
 
-                DataTable dtCreationMode = dsAppStoreCreationMode.Tables["AppUser"];
+                DataTable dtAppUser = dsAppUser.Tables["AppUser"];
 
                 // Only the first row is used when several match; zero rows gives null. The other
                 // single-user lookups follow the same rule.
-                if (dtCreationMode.Rows.Count < 1)
+                if (dtAppUser.Rows.Count < 1)
                     return null;
 
-                return GetUser(dtCreationMode.Rows[0]);
+                return GetUser(dtAppUser.Rows[0]);
             }
             catch (Exception ex)
             {
@@ -122,13 +122,13 @@ namespace Tormevo.PowerCampus.Administration.DataAccess
                 _database.AddInParameter(dbCommand, "@AppRoleId", DbType.Int32, searchParameters?.RoleId.HasValue == true && searchParameters.RoleId > 0 ? searchParameters.RoleId : (int?)null);
                 _database.AddInParameter(dbCommand, "@RoleGuid", DbType.Guid, searchParameters?.RoleGuid);
 
-                DataSet dsAppStoreCreationMode = new DataSet();
+                DataSet dsAppUser = new DataSet();
 
-                _database.LoadDataSet(dbCommand, dsAppStoreCreationMode, "AppUser");
+                _database.LoadDataSet(dbCommand, dsAppUser, "AppUser");
 
-                DataTable dtCreationMode = dsAppStoreCreationMode.Tables["AppUser"];
+                DataTable dtAppUser = dsAppUser.Tables["AppUser"];
 
-                foreach (DataRow row in dtCreationMode.Rows)
+                foreach (DataRow row in dtAppUser.Rows)
                     users.Add(GetUser(row));
 
                 return users;
@@ -154,16 +154,16 @@ namespace Tormevo.PowerCampus.Administration.DataAccess
 
                 _database.AddInParameter(dbCommand, "@Email", DbType.String, email);
 
-                DataSet dsAppStoreCreationMode = new DataSet();
+                DataSet dsAppUser = new DataSet();
 
-                _database.LoadDataSet(dbCommand, dsAppStoreCreationMode, "AppUser");
+                _database.LoadDataSet(dbCommand, dsAppUser, "AppUser");
 
-                DataTable dtCreationMode = dsAppStoreCreationMode.Tables["AppUser"];
+                DataTable dtAppUser = dsAppUser.Tables["AppUser"];
 
-                if (dtCreationMode.Rows.Count < 1)
+                if (dtAppUser.Rows.Count < 1)
                     return null;
 
-                return GetUser(dtCreationMode.Rows[0]);
+                return GetUser(dtAppUser.Rows[0]);
             }
             catch (Exception ex)
             {
@@ -186,16 +186,16 @@ namespace Tormevo.PowerCampus.Administration.DataAccess
 
                 _database.AddInParameter(dbCommand, "@UserGuid", DbType.Guid, userGuid);
 
-                DataSet dsAppStoreCreationMode = new DataSet();
+                DataSet dsAppUser = new DataSet();
 
-                _database.LoadDataSet(dbCommand, dsAppStoreCreationMode, "AppUser");
+                _database.LoadDataSet(dbCommand, dsAppUser, "AppUser");
 
-                DataTable dtCreationMode = dsAppStoreCreationMode.Tables["AppUser"];
+                DataTable dtAppUser = dsAppUser.Tables["AppUser"];
 
-                if (dtCreationMode.Rows.Count < 1)
+                if (dtAppUser.Rows.Count < 1)
                     return null;
 
-                return GetUser(dtCreationMode.Rows[0]);
+                return GetUser(dtAppUser.Rows[0]);
             }
             catch (Exception ex)
             {
@@ -218,16 +218,16 @@ namespace Tormevo.PowerCampus.Administration.DataAccess
 
                 _database.AddInParameter(dbCommand, "@UserName", DbType.String, name);
 
-                DataSet dsAppStoreCreationMode = new DataSet();
+                DataSet dsAppUser = new DataSet();
 
-                _database.LoadDataSet(dbCommand, dsAppStoreCreationMode, "AppUser");
+                _database.LoadDataSet(dbCommand, dsAppUser, "AppUser");
 
-                DataTable dtCreationMode = dsAppStoreCreationMode.Tables["AppUser"];
+                DataTable dtAppUser = dsAppUser.Tables["AppUser"];
 
-                if (dtCreationMode.Rows.Count < 1)
+                if (dtAppUser.Rows.Count < 1)
                     return null;
 
-                return GetUser(dtCreationMode.Rows[0]);
+                return GetUser(dtAppUser.Rows[0]);
             }
             catch (Exception ex)
             {
@@ -253,14 +253,14 @@ namespace Tormevo.PowerCampus.Administration.DataAccess
 
                 _database.AddInParameter(dbCommand, "@AppUserId", DbType.Int32, appUserId);
 
-                DataSet dsPasswordPolicy = new DataSet();
+                DataSet dsClaim = new DataSet();
 
-                _database.LoadDataSet(dbCommand, dsPasswordPolicy, "Claim");
+                _database.LoadDataSet(dbCommand, dsClaim, "Claim");
 
-                DataTable dtPasswordPolicy = dsPasswordPolicy.Tables["Claim"];
+                DataTable dtClaim = dsClaim.Tables["Claim"];
 
                 List<Claim> claims = new List<Claim>();
-                foreach (DataRow row in dtPasswordPolicy.Rows)
+                foreach (DataRow row in dtClaim.Rows)
                 {
                     // Claim rows with a NULL Name are skipped. Each remaining name becomes a claim
                     // whose value is always the string "true".
@@ -330,7 +330,7 @@ namespace Tormevo.PowerCampus.Administration.DataAccess
                         // This column is read as an int, where any non-zero value means true.
                         // GetUser reads a column of the same name as a bool, so the two procedures
                         // must keep their own column types.
-                        authResponse.ChangePasswordAtNextLogon = ((int)row["ChangePasswordAtNextLogon"] == 0 ? false : true);
+                        authResponse.ChangePasswordAtNextLogon = (int)row["ChangePasswordAtNextLogon"] != 0;
                     }
                 }
 
@@ -365,16 +365,16 @@ namespace Tormevo.PowerCampus.Administration.DataAccess
                 _database.AddInParameter(dbCommand, "@UserName", DbType.String, userName);
                 _database.AddInParameter(dbCommand, "@ApplicationId", DbType.Int32, applicationId);
 
-                DataSet dsAppStoreCreationMode = new DataSet();
+                DataSet dsAppUser = new DataSet();
 
-                _database.LoadDataSet(dbCommand, dsAppStoreCreationMode, "AppUser");
+                _database.LoadDataSet(dbCommand, dsAppUser, "AppUser");
 
-                DataTable dtCreationMode = dsAppStoreCreationMode.Tables["AppUser"];
+                DataTable dtAppUser = dsAppUser.Tables["AppUser"];
 
-                if (dtCreationMode.Rows.Count < 1)
+                if (dtAppUser.Rows.Count < 1)
                     return null;
 
-                return GetUser(dtCreationMode.Rows[0]);
+                return GetUser(dtAppUser.Rows[0]);
             }
             catch (Exception ex)
             {
@@ -462,7 +462,7 @@ namespace Tormevo.PowerCampus.Administration.DataAccess
         }
         #endregion
 
-        #region Update Appusers by AppuserIds
+        #region Update AppUsers by AppUserIds
         /// <summary>
         /// Applies one set of lock, password-change and store values to every id in AppUserIds
         /// inside a single transaction. Returns true only when every
@@ -486,7 +486,7 @@ namespace Tormevo.PowerCampus.Administration.DataAccess
 
                     // The transaction is already open at this point. With a null input or an empty
                     // id list it is never committed, and the method returns false below.
-                    if (appUserFields is object && appUserFields.AppUserIds?.Count > 0)
+                    if (appUserFields != null && appUserFields.AppUserIds?.Count > 0)
                     {
                         foreach (var appUserId in appUserFields.AppUserIds)
                         {
@@ -554,7 +554,7 @@ namespace Tormevo.PowerCampus.Administration.DataAccess
         }
         #endregion
 
-        #region Update Appusers by AppUserGuids
+        #region Update AppUser by Guid
         public bool UpdateByGuid(AppUser user)
         {
             bool operationResult;
@@ -771,16 +771,10 @@ namespace Tormevo.PowerCampus.Administration.DataAccess
             // Mode is read as a byte and widened to int, with NULL kept as null. For example, a
             // stored 2 becomes 2. AuthenticationMode below is handled the same way.
             if (row.Table.Columns.Contains("Mode"))
-            {
-                var mode = row["Mode"] is DBNull ? (byte?)null : (byte)row["Mode"];
-                user.Mode = mode == null ? (int?)null : (int)mode.GetValueOrDefault();
-            }
+                user.Mode = row["Mode"] is DBNull ? (int?)null : (byte)row["Mode"];
 
             if (row.Table.Columns.Contains("AuthenticationMode"))
-            {
-                var authMode = row["AuthenticationMode"] is DBNull ? (byte?)null : (byte)row["AuthenticationMode"];
-                user.AuthenticationMode = authMode == null ? (int?)null : (int)authMode.GetValueOrDefault();
-            }
+                user.AuthenticationMode = row["AuthenticationMode"] is DBNull ? (int?)null : (byte)row["AuthenticationMode"];
 
             if (row.Table.Columns.Contains("LastPasswordChanged"))
                 user.LastPasswordChanged = row["LastPasswordChanged"] is DBNull ? (DateTime?)null : (DateTime)row["LastPasswordChanged"];
@@ -794,10 +788,10 @@ namespace Tormevo.PowerCampus.Administration.DataAccess
             // A NULL store guid becomes Guid.Empty rather than null. The same applies to
             // AuthenticationStoreGuid below.
             if (row.Table.Columns.Contains("CreationStoreGuid"))
-                user.CreationStoreGuid = row["CreationStoreGuid"] is DBNull ? (Guid)default(Guid) : (Guid)row["CreationStoreGuid"];
+                user.CreationStoreGuid = row["CreationStoreGuid"] is DBNull ? Guid.Empty : (Guid)row["CreationStoreGuid"];
 
             if (row.Table.Columns.Contains("AuthenticationStoreGuid"))
-                user.AuthenticationStoreGuid = row["AuthenticationStoreGuid"] is DBNull ? (Guid)default(Guid) : (Guid)row["AuthenticationStoreGuid"];
+                user.AuthenticationStoreGuid = row["AuthenticationStoreGuid"] is DBNull ? Guid.Empty : (Guid)row["AuthenticationStoreGuid"];
 
             return user;
         }
