@@ -290,7 +290,7 @@ namespace Tormevo.PowerCampus.Administration.DataAccess
                 PasswordExpiration = (bool)row["PasswordExpiration"],
                 PreviousPwdNumber = (row["PreviousPwdNumber"] is DBNull ? (byte?)null : (byte)row["PreviousPwdNumber"]),
                 SpecialCharacterRequired = (bool)row["SpecialCharacterRequired"],
-                StoreMode = (Tormevo.PowerCampus.Administration.Models.Enum.StoreMode)(int)(byte)row["StoreMode"],
+                StoreMode = (Tormevo.PowerCampus.Administration.Models.Enum.StoreMode)(byte)row["StoreMode"],
                 UpperCaseRequired = (bool)row["UpperCaseRequired"]
             };
 

@@ -62,22 +62,22 @@ namespace Tormevo.PowerCampus.Administration.DataAccess
                 // the string cast and goes to the catch.
                 foreach (DataRow row in dt.Rows)
                 {
-                    if (((string)row["LabelName"]).Equals("Email") == true)
+                    if (((string)row["LabelName"]).Equals("Email"))
                         userAccount.Email = (string)row["Setting"];
 
-                    if (((string)row["LabelName"]).Equals("FirstName") == true)
+                    if (((string)row["LabelName"]).Equals("FirstName"))
                         userAccount.FirstName = (string)row["Setting"];
 
-                    if (((string)row["LabelName"]).Equals("GovernmentId") == true)
+                    if (((string)row["LabelName"]).Equals("GovernmentId"))
                         userAccount.GovernmentId = (string)row["Setting"];
 
-                    if (((string)row["LabelName"]).Equals("LastName") == true)
+                    if (((string)row["LabelName"]).Equals("LastName"))
                         userAccount.LastName = (string)row["Setting"];
 
-                    if (((string)row["LabelName"]).Equals("MiddleName") == true)
+                    if (((string)row["LabelName"]).Equals("MiddleName"))
                         userAccount.MiddleName = (string)row["Setting"];
 
-                    if (((string)row["LabelName"]).Equals("PeopleId") == true)
+                    if (((string)row["LabelName"]).Equals("PeopleId"))
                         userAccount.PeopleId = (string)row["Setting"];
                 }
 

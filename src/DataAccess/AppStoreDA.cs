@@ -247,14 +247,14 @@ namespace Tormevo.PowerCampus.Administration.DataAccess
             new AppStore
             {
                 AppStoreId = (int)dataRow["AppStoreId"],
-                Mode = (int)(byte)dataRow["Mode"],
+                Mode = (byte)dataRow["Mode"],
                 Name = dataRow["Name"] is DBNull ? null : (string)dataRow["Name"],
             };
 
             // A missing column leaves the property at its default. A present column with DBNull
             // sets it to null explicitly.
             if (dataRow.Table.Columns.Contains("AppPasswordPolicyId"))
-                store.AppPasswordPolicyId = dataRow["AppPasswordPolicyId"] is DBNull ? new int?() : (int)dataRow["AppPasswordPolicyId"];
+                store.AppPasswordPolicyId = dataRow["AppPasswordPolicyId"] is DBNull ? (int?)null : (int)dataRow["AppPasswordPolicyId"];
 
             if (dataRow.Table.Columns.Contains("AppPasswordPolicyName"))
                 store.AppPasswordPolicyName = (string)dataRow["AppPasswordPolicyName"];
@@ -267,9 +267,9 @@ namespace Tormevo.PowerCampus.Administration.DataAccess
                 store.SessionTimeoutMinutes = (byte)dataRow["SessionTimeoutMinute"];
 
             // The option is stored as a tinyint. It is unboxed as byte and then converted to the
-            // enum through int; for example, 1 becomes the enum member with value 1.
+            // enum; for example, 1 becomes the enum member with value 1.
             if (dataRow.Table.Columns.Contains("ForgotPasswordOption"))
-                store.ForgotPasswordOption = dataRow["ForgotPasswordOption"] is DBNull ? new Nullable<Models.Enum.ForgotPasswordOption>() : (Models.Enum.ForgotPasswordOption)(int)(byte)dataRow["ForgotPasswordOption"];
+                store.ForgotPasswordOption = dataRow["ForgotPasswordOption"] is DBNull ? (Models.Enum.ForgotPasswordOption?)null : (Models.Enum.ForgotPasswordOption)(byte)dataRow["ForgotPasswordOption"];
 
             // ToString turns DBNull into an empty string, so this property is never null when the
             // column exists.
@@ -277,10 +277,10 @@ namespace Tormevo.PowerCampus.Administration.DataAccess
                 store.ForgotPasswordURL = dataRow["ForgotPasswordURL"].ToString();
 
             if (dataRow.Table.Columns.Contains("TokenExpirationMinutes"))
-                store.TokenExpirationMinutes = dataRow["TokenExpirationMinutes"] is DBNull ? new Nullable<byte>() : (byte)dataRow["TokenExpirationMinutes"];
+                store.TokenExpirationMinutes = dataRow["TokenExpirationMinutes"] is DBNull ? (byte?)null : (byte)dataRow["TokenExpirationMinutes"];
 
             if (dataRow.Table.Columns.Contains("PasswordPolicyGuid"))
-                store.AppPasswordPolicyGuid = dataRow["PasswordPolicyGuid"] is DBNull ? new Nullable<Guid>() : (Guid)dataRow["PasswordPolicyGuid"];
+                store.AppPasswordPolicyGuid = dataRow["PasswordPolicyGuid"] is DBNull ? (Guid?)null : (Guid)dataRow["PasswordPolicyGuid"];
 
             // StoreGuid and AppPasswordPolicyName are cast without a DBNull check, so a null in
             // either column throws.

@@ -163,7 +163,7 @@ namespace Tormevo.PowerCampus.Administration.DataAccess
                 {
                     IdentityApplicationConfigId = (int)dataRow["IdentityApplicationConfigId"],
                     IdentityApplicationId = (int)dataRow["IdentityApplicationId"],
-                    AuthenticationMode = (int)(byte)dataRow["AuthenticationMode"],
+                    AuthenticationMode = (byte)dataRow["AuthenticationMode"],
                     Timeout = (int)dataRow["Timeout"],
                     PasswordMinLength = (int)dataRow["PasswordMinLength"],
                     PasswordUpperCaseRequired = (bool)dataRow["PasswordUpperCaseRequired"],

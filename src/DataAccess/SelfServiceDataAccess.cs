@@ -2089,7 +2089,7 @@ namespace Tormevo.PowerCampus.Administration.DataAccess
             {
                 AccountFormatJson = dataRow["AccountFormatJson"] is System.DBNull ? null : (string)dataRow["AccountFormatJson"],
                 AccountFormatJsonDefault = dataRow["AccountFormatJsonDefault"] is System.DBNull ? null : (string)dataRow["AccountFormatJsonDefault"],
-                Area = (int)(byte)dataRow["Area"],
+                Area = (byte)dataRow["Area"],
                 RoleId = dataRow["RoleId"] is System.DBNull ? 0 : (int)dataRow["RoleId"],
                 UserAccountProvisionId = (int)dataRow["UserAccountProvisionId"],
                 UserStoreNameAuth = dataRow["UserStoreNameAuth"] is System.DBNull ? null : (string)dataRow["UserStoreNameAuth"],
