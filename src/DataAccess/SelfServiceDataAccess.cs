@@ -564,25 +564,25 @@ namespace Tormevo.PowerCampus.Administration.DataAccess
         {
             try
             {
-                const string selPersonTypes = "dbo.spSelNameFormatCategoryForWeb";
+                const string spSelNameFormatCategoryForWeb = "dbo.spSelNameFormatCategoryForWeb";
 
-                var spCommand = _database.GetStoredProcCommand(selPersonTypes);
+                var spCommand = _database.GetStoredProcCommand(spSelNameFormatCategoryForWeb);
 
                 var ds = new System.Data.DataSet();
                 _database.LoadDataSet(spCommand, ds, "RecordType");
 
                 var data = ds.Tables["RecordType"];
-                var recordTypes = new List<NameFormatCategory>();
+                var nameFormatCategories = new List<NameFormatCategory>();
                 foreach (System.Data.DataRow drCurrent in data.Rows)
                 {
-                    recordTypes.Add(new NameFormatCategory
+                    nameFormatCategories.Add(new NameFormatCategory
                     {
                         NameFormatCategoryId = (int)drCurrent["NameFormatCategoryId"],
                         Category = (drCurrent["Category"] is System.DBNull ? null : (string)drCurrent["Category"])
                     });
                 }
 
-                return recordTypes;
+                return nameFormatCategories;
             }
             catch (Exception e)
             {
@@ -1305,10 +1305,10 @@ namespace Tormevo.PowerCampus.Administration.DataAccess
                 _database.LoadDataSet(spCommand, ds, "SiteMapRole");
 
                 var data = ds.Tables["SiteMapRole"];
-                var recordTypes = new List<SiteMapRole>();
+                var siteMapRoles = new List<SiteMapRole>();
                 foreach (System.Data.DataRow drCurrent in data.Rows)
                 {
-                    recordTypes.Add(new SiteMapRole
+                    siteMapRoles.Add(new SiteMapRole
                     {
                         RoleName = (drCurrent["RoleName"] is System.DBNull ? null : (string)drCurrent["RoleName"]),
                         SiteMapRoleId = ((int)drCurrent["SiteMapRoleId"]),
@@ -1316,7 +1316,7 @@ namespace Tormevo.PowerCampus.Administration.DataAccess
                     });
                 }
 
-                return recordTypes;
+                return siteMapRoles;
             }
             catch (Exception e)
             {
@@ -1422,11 +1422,11 @@ namespace Tormevo.PowerCampus.Administration.DataAccess
 
         public string GetUserNameByPersonId(int personId)
         {
-            const string spGetPersonUserPersonId = "dbo.spGetPersonUserUserName";
+            const string spGetPersonUserUserName = "dbo.spGetPersonUserUserName";
 
             try
             {
-                var cmd = _database.GetStoredProcCommand(spGetPersonUserPersonId);
+                var cmd = _database.GetStoredProcCommand(spGetPersonUserUserName);
 
                 _database.AddInParameter(cmd, "PersonId", DbType.Int32, personId);
                 // The output is declared with a size of 256. SqlClient returns the user name cut
@@ -1894,11 +1894,11 @@ namespace Tormevo.PowerCampus.Administration.DataAccess
         /// </summary>
         public void UpdRoleQueue(Models.RoleQueue roleQueue)
         {
-            const string spSelRoleQueue = "dbo.spUpdRoleQueueForWeb";
+            const string spUpdRoleQueue = "dbo.spUpdRoleQueueForWeb";
 
             try
             {
-                var cmd = _database.GetStoredProcCommand(spSelRoleQueue);
+                var cmd = _database.GetStoredProcCommand(spUpdRoleQueue);
 
                 _database.AddInParameter(cmd, "RoleQueueId", DbType.Int32, roleQueue.RoleQueueId);
                 _database.AddInParameter(cmd, "Status", DbType.String, roleQueue.Status);
