@@ -23,9 +23,7 @@ namespace Tormevo.PowerCampus.Administration.Service
         {
             try
             {
-                var data = AppAreaDA.GetByApplicationId(applicationId);
-
-                return data;
+                return AppAreaDA.GetByApplicationId(applicationId);
             }
             catch (Exception ex)
             {

@@ -37,8 +37,7 @@ namespace Tormevo.PowerCampus.Administration.Service
         {
             try
             {
-                var catalog = AppCatalogDA.Get();
-                return catalog;
+                return AppCatalogDA.Get();
             }
             catch (Exception ex)
             {

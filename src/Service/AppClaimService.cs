@@ -93,8 +93,7 @@ namespace Tormevo.PowerCampus.Administration.Service
         {
             try
             {
-                var claims = AppClaimDA.GetClaims(applicationId, claimName);
-                return claims;
+                return AppClaimDA.GetClaims(applicationId, claimName);
             }
             catch (Exception ex)
             {
@@ -113,8 +112,7 @@ namespace Tormevo.PowerCampus.Administration.Service
         {
             try
             {
-                var claim = AppClaimDA.GetClaim(appClaimId);
-                return claim;
+                return AppClaimDA.GetClaim(appClaimId);
             }
             catch (Exception ex)
             {

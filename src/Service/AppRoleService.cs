@@ -268,7 +268,7 @@ namespace Tormevo.PowerCampus.Administration.Service
 
                 var roles = await IdentityUserManager.GetRolesAsync(user);
 
-                return await Task.FromResult(roles.ToArray());
+                return roles.ToArray();
             }
             catch (Exception ex)
             {
@@ -303,8 +303,8 @@ namespace Tormevo.PowerCampus.Administration.Service
         }
 
         /// <summary>
-        /// Sychonizes AspNetRoles with SiteMapRoles, so that every AspNetRole has a corresponding SiteMapRole.
-        /// This method should be exceuted anytime new AspNetRoles are added.
+        /// Synchronizes AspNetRoles with SiteMapRoles, so that every AspNetRole has a corresponding SiteMapRole.
+        /// This method should be executed anytime new AspNetRoles are added.
         /// </summary>
         public bool Synchronize(int applicationId)
         {
@@ -508,7 +508,7 @@ namespace Tormevo.PowerCampus.Administration.Service
             {
                 if (appUserRoleFields?.AppUserIds?.Count > 0)
                 {
-                    // Remove roles that exist in the RolesToRemove and RolesToAdd as the RolesToAdd take precendent
+                    // Remove roles that exist in the RolesToRemove and RolesToAdd as the RolesToAdd take precedence
                     if ((appUserRoleFields.RolesToAdd?.Count > 0) && (appUserRoleFields.RolesToRemove?.Count > 0))
                     {
                         var remove = new List<string>();

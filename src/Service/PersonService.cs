@@ -61,9 +61,7 @@ namespace Tormevo.PowerCampus.Administration.Service
 		{
 			try
 			{
-				var user = SelfServiceDA.GetPeopleUserByPersonId(personId);
-
-				return user;
+				return SelfServiceDA.GetPeopleUserByPersonId(personId);
 			}
 			catch (Exception ex)
 			{
@@ -86,9 +84,7 @@ namespace Tormevo.PowerCampus.Administration.Service
 
 				// The data layer is queried by the people code, so "P" is put in front of the
 				// given id; "000123" is looked up as "P000123".
-				var user = SelfServiceDA.GetPeopleUserByPeopleCodeId("P" + peopleId);
-
-				return user;
+				return SelfServiceDA.GetPeopleUserByPeopleCodeId("P" + peopleId);
 			}
 			catch (Exception ex)
 			{
