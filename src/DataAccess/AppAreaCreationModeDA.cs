@@ -8,7 +8,7 @@ namespace Tormevo.PowerCampus.Administration.DataAccess
     using System.Data.Common;
 
     /// <summary>
-    /// Class AppAreaCreationModeDa
+    /// Class AppAreaCreationModeDA
     /// </summary>
     /// <seealso cref="BaseDataAccess" />
     public class AppAreaCreationModeDA : BaseDataAccess
@@ -22,7 +22,7 @@ namespace Tormevo.PowerCampus.Administration.DataAccess
         }
 
         /// <summary>
-        /// Create AppAreaCreationModeDa.
+        /// Create AppAreaCreationMode.
         /// </summary>
         /// <param name="appAreaCreationMode">The application area creation mode.</param>
         /// <returns></returns>

@@ -342,8 +342,8 @@ namespace Tormevo.PowerCampus.Administration.Logic
         {
             // Contains uses exact, case-sensitive string equality, so roleName must match a
             // returned role name character for character. Each check runs a fresh role query.
-            var itemsRoleUser = AppUserRoleDA.GetRoles(user.Id).Contains(roleName);
-            return Task.FromResult(itemsRoleUser);
+            var isInRole = AppUserRoleDA.GetRoles(user.Id).Contains(roleName);
+            return Task.FromResult(isInRole);
         }
 
         /// <summary>
@@ -363,13 +363,13 @@ namespace Tormevo.PowerCampus.Administration.Logic
         /// Removes from role by guid asynchronous.
         /// </summary>
         /// <param name="userGuid">The user GUID.</param>
-        /// <param name="RoleGuid">The role GUID.</param>
+        /// <param name="roleGuid">The role GUID.</param>
         /// <param name="cancellationToken">The cancellation token.</param>
         /// <returns>The <see cref="Task" /> to remove the specified role from the specified user asynchronous operation.</returns>
-        public Task RemoveFromRoleByGuidAsync(Guid userGuid, Guid RoleGuid, CancellationToken cancellationToken)
+        public Task RemoveFromRoleByGuidAsync(Guid userGuid, Guid roleGuid, CancellationToken cancellationToken)
         {
             // Like AddToRoleByGuidAsync, this is reachable only through the concrete type.
-            AppUserRoleDA.RemoveFromRoleByGuid(userGuid, RoleGuid);
+            AppUserRoleDA.RemoveFromRoleByGuid(userGuid, roleGuid);
             return Task.CompletedTask;
         }
 
