@@ -3,7 +3,6 @@ using Tormevo.PowerCampus.Logger;
 using Microsoft.Practices.EnterpriseLibrary.Data;
 using System;
 using System.Collections.Generic;
-using System.Configuration.Provider;
 using System.Data;
 using System.Diagnostics.CodeAnalysis;
 
