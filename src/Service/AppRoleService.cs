@@ -537,7 +537,7 @@ namespace Tormevo.PowerCampus.Administration.Service
                         await IdentityUserManager.UpdateSecurityStampAsync(user);
 
                         // Get users current roles
-                        var userRoles = (await IdentityUserManager.GetRolesAsync(user)).ToList() ?? new List<string>();
+                        var userRoles = (await IdentityUserManager.GetRolesAsync(user)).ToList();
 
                         // If there are roles
                         if (userRoles.Count > 0)
